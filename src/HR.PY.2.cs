@@ -3,28 +3,19 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Reflection;
 using System.Data.SqlClient;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects.DataClasses;
 
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.Core.DataContract;
-using SoldeVex.ZentaRa.Product.Core.DataComponent.DataAccess;
-using SoldeVex.ZentaRa.Product.Core.BusinessComponent.Misc;
-using SoldeVex.ZentaRa.Product.Core.DataContract.Misc;
-using DProcedure = SoldeVex.ZentaRa.Product.Core.BusinessComponent.Misc.Procedure;
 
 using SoldeVex.ZentaRa.Product.HR.SysData;
-using SoldeVex.ZentaRa.Product.HR.WebComponent.State;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
 
-using DUtil = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Util;
-using DConfiguration = SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration.Configuration;
 
 using log4net;
-using Core.DataAccess;
 using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 
-using EFExtensions;
 
 
 namespace SoldeVex.ZentaRa.Product.HR.PY
@@ -167,6 +158,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             public string DateSpecified { get { return _DateSpecified; } set { _DateSpecified = value; } }
             public hr_tm_day_type DayType { get { return _DayType; } set { _DayType = value; } }
             public hr_tm_public_holiday PublicHoliday { get { return _PublicHoliday; } set { _PublicHoliday = value; } }
+            public DateTime Day { get; set; }
+            public string Event { get; set; }
         }
         #endregion
 

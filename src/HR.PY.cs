@@ -5,10 +5,9 @@ using System.Web;
 
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using System.Xml.Serialization;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Data.Entity;
 using System.Data;
-using EFExtensions;
 
 namespace SoldeVex.ZentaRa.Product.HR.PY
 {

@@ -1317,7 +1317,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 // First() throws InvalidOperationException when no active (pk_status "Y") status
                 // row of this employee overlaps the pay period. The rest of this branch therefore
                 // assumes such a row exists.
-                SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0015 empPayStatus = PayrollDataCache.Instance.hr_md_emp_md0015.Where(x => ((x.ess_id == payUser.EssID) 
+                SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0015 empPayStatus = PayrollDataCache.Instance.hr_md_emp_md0015.Where(x => ((x.emp_id == payUser.EmpID) 
                                 && ((x.pk_status == "Y") 
                                 && ((Convert.ToInt32(x.start_date) <= Convert.ToInt32(stEndPeriodPay)) 
                                 && (Convert.ToInt32(x.end_date) >= Convert.ToInt32(stStartPeriodPay)))))).First();
@@ -1345,7 +1345,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 // overlaps the pay period. If none overlaps, the assignment valid on the day after
                 // the period ends is used instead. If neither exists the status stays empty, and
                 // the employee is then treated as not terminated.
-                List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0002> empAssignmentList = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.ess_id == payUser.EssID) 
+                List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0002> empAssignmentList = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.emp_id == payUser.EmpID) 
                                 && ((Convert.ToInt32(x.start_date) <= Convert.ToInt32(stEndPeriodPay)) 
                                 && (Convert.ToInt32(x.end_date) >= Convert.ToInt32(stStartPeriodPay)))) 
                                 && (x.pk_status == "Y"))).OrderBy(x => x.start_date).ThenBy(x => x.end_date).ToList();
@@ -1355,7 +1355,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 }
                 else {
                     string stdtnextrunperiod = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DateStrDB8ToDatetime(stEndPeriodPay).AddDays(1));
-                    List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0002> empAssignmentListNext = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.ess_id == payUser.EssID) 
+                    List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0002> empAssignmentListNext = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.emp_id == payUser.EmpID) 
                                     && ((Convert.ToInt32(x.start_date) <= Convert.ToInt32(stdtnextrunperiod)) 
                                     && (Convert.ToInt32(x.end_date) >= Convert.ToInt32(stdtnextrunperiod)))) 
                                     && (x.pk_status == "Y"))).OrderBy(x => x.start_date).ThenBy(x => x.end_date).ToList();

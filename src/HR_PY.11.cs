@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
 using Microsoft.Data.Extensions;
-using HR;
 using BMHR = SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using System.Linq.Expressions;
 namespace SoldeVex.ZentaRa.Product.HR.PY

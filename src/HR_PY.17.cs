@@ -5,13 +5,9 @@ using SoldeVex.ZentaRa.Product.HR.WebComponent.WebState;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.Core.DataAccess;
 using System.Web.UI.WebControls;
-using SoldeVex.ZentaRa.Product.Core.DataComponent.BPPM;
-using SoldeVex.ZentaRa.Product.Core.BusinessComponent.BPPM;
 using log4net;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
-using SoldeVex.ZentaRa.Product.HR.WebComponent.Html;
 using System.Linq.Expressions;
-using SoldeVex.ZentaRa.Product.HR.Manager;
 
 namespace SoldeVex.ZentaRa.Product.HR.PY
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 
 using System.Data;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
@@ -13,7 +13,7 @@ using Microsoft.SqlServer.Server;
 using ZentaRaEF = SoldeVex.ZentaRa.Product.Core.DataComponent.ZentaRaEntities;
 
 using commonLib = SoldeVex.ZentaRa.Product.HR.SysData.SystUtility;
-using sqlLib = SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
+using sqlLib = SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil.SQLUtil;
 
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using SoldeVex.Core.DataAccess;
@@ -25,7 +25,7 @@ using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 
 using log4net;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects.DataClasses;
 
 
 namespace SoldeVex.ZentaRa.Product.HR.PY

@@ -11,7 +11,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
     using System.Collections.Generic;
     using System.Data;
     using System.Data.Common;
-    using System.Data.Objects;
+    using System.Data.Entity.Core.Objects;
     using System.Data.SqlClient;
     using System.Data.SqlTypes;
     using System.Linq;
@@ -24,7 +24,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             ZentaRaEntities entities = new ZentaRaEntities();
             MessageResult result = new MessageResult();
             result.type = "S";
-            if (infoTypeMode == SystUtility.InfotypeMode.CREATE)
+            if (infoTypeMode == SystUtility.InfotypeMode.Create)
             {
                 // On create there are no existing keys, so they are rebuilt from the submitted
                 // data for this record type.
@@ -38,7 +38,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // encrypted.
             string stat = GetPayrollParamStat(landscape, start_date, end_date, "ENCRYPTPAYROLL");
 
-            if (infoTypeMode == SystUtility.InfotypeMode.CREATE || infoTypeMode == SystUtility.InfotypeMode.UPDATE)
+            if (infoTypeMode == SystUtility.InfotypeMode.Create || infoTypeMode == SystUtility.InfotypeMode.Modify)
             {
                 if (md_type == "empmd0003")
                 {

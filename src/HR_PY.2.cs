@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Diagnostics;
 using System.Web;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects.DataClasses;
 using System.Xml.Serialization;
 using log4net;
 using System.Data;

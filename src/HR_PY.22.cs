@@ -26,7 +26,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         /// Holds only the currency, flag and configuration row that a WageType also carries,
         /// without sequence, dates, code or amounts.
         /// </summary>
-        public class WageTypeDecrypt{
+        public partial class WageTypeDecrypt{
 			private string _curr;
             private string _flag;
             private hr_cu0300 _config;
@@ -101,6 +101,18 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 			public hr_cu0300 Configuration { get => _config; set => _config = value; }
 
 			#endregion
+
+			public WageType() { }
+
+			/// <summary>
+			/// A wage type fresh from its configuration row: its code, description and validity,
+			/// one unit and no amount yet.
+			/// </summary>
+			public WageType(hr_cu0300 conf)
+			{
+				Code = conf.code; Description = conf.description; StartDate = conf.start_date; EndDate = conf.end_date;
+				Number = 1; Flag = string.IsNullOrEmpty(conf.valuation) ? "" : conf.valuation.Substring(0, 1); Configuration = conf;
+			}
 
 			/// <summary>
 			/// Empty body: the class has no unmanaged state, and Dispose exists so it can be used

@@ -10,7 +10,6 @@ using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 using SoldeVex.ZentaRa.Product.HR.SysData;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
-using EFExtensions;
 using System.Web;
 using System.IO;
 using System.Xml.Serialization;
@@ -283,7 +282,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     // session temp tables. The drop statement after the loop expects these tables
                     // to exist.
                     var spcreate = string.Format("SELECT * into #view_hr_tr0301_cum_new FROM [dbo].[hr_tr0301_cum_new]  WITH (NOLOCK) WHERE  landscape = '100' and run_period_year ='{0}' SELECT * into #view_hr_tr0301_new FROM [dbo].[hr_tr0301_new]  WITH (NOLOCK) WHERE  landscape = '100' and run_period_year ='{0}'", runYear);
-                    var dResult = (List<Dictionary<string, object>>)DbUtil.Instance.database.ExecuteToDictionary(parameters, ref outParameters, spcreate, ref msg1);
+                    var dResult = (List<Dictionary<string, object>>)DbUtil.Instance.database.ExecuteToDictionary(parameters, out outParameters, spcreate, out msg1);
 
                     emplist.Clear();
                     wtdata.Clear();
@@ -551,10 +550,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         {
                             try
                             {
-                                var EFCmd = (System.Data.EntityClient.EntityCommand)dbWrite.Connection.CreateCommand();
+                                var EFCmd = (System.Data.Entity.Core.EntityClient.EntityCommand)dbWrite.Connection.CreateCommand();
                                 EFCmd.CommandType = CommandType.StoredProcedure;
                                 EFCmd.CommandText = "ZentaRaEntities.ExecuteSQL";
-                                System.Data.EntityClient.EntityParameter eparam = new System.Data.EntityClient.EntityParameter();
+                                System.Data.Entity.Core.EntityClient.EntityParameter eparam = new System.Data.Entity.Core.EntityClient.EntityParameter();
 
                                 eparam.ParameterName = "SQL";
                                 logXmlSb.Clear();
@@ -692,9 +691,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 var spdrop1 = string.Format(@"drop table #view_hr_tr0301_cum_new drop table #view_hr_tr0301_new");
                 var dResult1 = (List<Dictionary<string, object>>)DbUtil.Instance.database.ExecuteToDictionary(
                     parameters3,
-                    ref outParameters3,
+                    out outParameters3,
                     spdrop1,
-                    ref msg1
+                    out msg1
                    );
 
 

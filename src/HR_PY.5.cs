@@ -6,7 +6,7 @@ using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using SoldeVex.Core.DataAccess;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
-using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent;
+using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 using System.Xml.Serialization;
 using System.IO;
 using log4net;
@@ -16,15 +16,6 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 {
     public partial class HR_PY
     {
-        /// <summary>
-        /// Doubles single quotes so values can sit inside quoted string literals of the built SQL
-        /// and Entity SQL text. Null passes through unchanged.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         /// <summary>
         /// Recursively drops the children and wtData references so the tree can be collected.
         /// wtData is cleared only on nodes that have children. Setting the parameter to null does

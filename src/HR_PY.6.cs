@@ -7,21 +7,15 @@ using System.Xml.Xsl;
 using System.Xml.Serialization;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.Core.DataContract;
-using SoldeVex.ZentaRa.Product.HR.SysData.Enum;
-using SoldeVex.ZentaRa.Product.HR.SysData.CodeMap;
-using SoldeVex.ZentaRa.Product.HR.SysData.Constant;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using SoldeVex.Core.DataAccess;
 using log4net;
-using SoldeVex.ZentaRa.Product.Core.DataContract.Validation;
-using SoldeVex.ZentaRa.Product.HR.DataEntity.CacheKey;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.WebState;
 using System.Web;
 using System.IO;
 using System.Data.Common;
-using SoldeVex.ZentaRa.Product.HR.WebComponent.Cache;
 using System.Data.Entity;
 using System.Collections;
 using System.ComponentModel;
@@ -37,7 +31,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // Returns without touching result.data when there is no payroll data, leaving whatever
             // the caller passed in.
             if (PayrollData == null) return;
-            var logs = PayrollData.AsParallel().Where(x => x.Pernr == emp_id).FirstOrDefault();
+            var logs = PayrollData.AsParallel().Where(x => x.EmpID == emp_id).FirstOrDefault();
             if (logs != null)
             {
                 ar.AddRange(logs.LogList);
@@ -57,7 +51,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // Returns without setting result.data when there is no payroll data; if data exists
             // but the employee is missing, result.data becomes an empty list.
             if (data == null) return;
-            var pyData = data.AsParallel().Where(x => x.Pernr == emp_id).FirstOrDefault();
+            var pyData = data.AsParallel().Where(x => x.EmpID == emp_id).FirstOrDefault();
             if (pyData != null)
             {
                 var codes = new List<string>();
@@ -68,7 +62,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     // recorded above so that matching retro rows stay suppressed.
                     if (item.Amount != 0)
                     {
-                        string otv = currency.Where(x => x.currency_id == item.Currency).Select(x => x.currency_name).FirstOrDefault();
+                        string otv = currency.Where(x => x.currency_id == item.Curr).Select(x => x.currency_name).FirstOrDefault();
                         otv = string.IsNullOrWhiteSpace(otv) ? "" : otv + "; ";
                         string wg = otv + item.Configuration.calculation_description;
                         // Group "S" keeps the currency plus calculation description. Groups "I"
@@ -111,7 +105,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     // that round to 0.00 are hidden. This relies on the formatted text matching
                     // "0.00" exactly, which depends on the current culture's decimal separator.
                     if (item2.Amount.ToString("###,##0.00") == "0.00") continue;
-                    string otv2 = currency.Where(x => x.currency_id == item2.Currency).Select(x => x.currency_name).FirstOrDefault();
+                    string otv2 = currency.Where(x => x.currency_id == item2.Curr).Select(x => x.currency_name).FirstOrDefault();
                     otv2 = string.IsNullOrWhiteSpace(otv2) ? "" : otv2 + "; ";
                     string wg = otv2 + item2.Configuration.calculation_description;
                     if (item2.Configuration.wage_group != "S")
@@ -243,7 +237,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             {
                 if (item.Amount != 0)
                 {
-                    string otv = currency.Where(x => x.currency_id == item.Currency).Select(x => x.currency_name).FirstOrDefault();
+                    string otv = currency.Where(x => x.currency_id == item.Curr).Select(x => x.currency_name).FirstOrDefault();
                     otv = string.IsNullOrWhiteSpace(otv) ? "" : otv + "; ";
                     string wg = otv + item.Configuration.calculation_description;
                     if (item.Configuration.wage_group != "S")
@@ -290,7 +284,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // This test is always true because str was just assigned.
             if (str != null)
             {
-                string otv = currency.Where(x => x.currency_id == wt.Currency).Select(x => x.currency_name).FirstOrDefault();
+                string otv = currency.Where(x => x.currency_id == wt.Curr).Select(x => x.currency_name).FirstOrDefault();
                 // An unknown currency leaves the parentheses in the log text empty.
                 otv = string.IsNullOrWhiteSpace(otv) ? "" : otv;
                 str = string.Format("WT: {0} - {1} - {2} - {3} - {4} - ({5}) - {6} - {7}", wt.Code, wt.Description, wt.Number.ToString("###,##0.0000"),

@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.Core.DataContract;
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
-using System.Data.Objects;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Objects.DataClasses;
 using System.Linq;
 using System.Globalization;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
+using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 
 namespace SoldeVex.ZentaRa.Product.HR.PY
 {

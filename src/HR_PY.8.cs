@@ -15,9 +15,6 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 {
     public partial class HR_PY
     {
-        public string _landscape { get; set; }
-        public List<hr_cu0300> wageTypesConf;
-        public List<hr_cu0305> cumulationConf;
         /// <summary>
         /// Each configured cumulation row adds its pay item's Amount to the total of wage_type_cum.
         /// One item can feed several totals, and items with no cumulation row add nothing.
@@ -143,8 +140,6 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             return ret;
         }
 
-        private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
-        public static string defaultCurrPayroll;
         /// <summary>
         /// In copy mode, each item in a currency other than defCurr is copied under its wt_foreign
         /// code in its original currency. The original is then converted into defCurr in place.

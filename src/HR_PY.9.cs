@@ -41,8 +41,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             var dataAssignmentReverseAwalToPeriod = new List<hr_md_emp_md0002>();
             // Assignments starting on or before the end of the pay month, newest first.
             dataAssignmentReverseAwalToPeriod = (from Assignment in PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel()
-                                                 where Assignment.landscape_id == payUser.CompanyID
-                                                       && Assignment.emp_code == payUser.EmpCode
+                                                 where Assignment.landscape == _landscape
+                                                       && Assignment.emp_id == payUser.EmpID
                                                        && string.Compare(Assignment.start_date, stEndPeriodPay) <= 0
                                                  orderby Assignment.start_date descending
                                                  select Assignment).ToList();
@@ -66,7 +66,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             var dataAssignmentLastStartTaxOffice = dataAssignmentReverseAwalToPeriod.First();
 
             var officeList = (from office in ent.base_cust_ref_emp_office
-                              where office.landscape == LandscapeCache._landscape
+                              where office.landscape == _landscape
                               select office).ToList();
 
             var taxoffice = (from office in officeList.AsParallel()
@@ -95,7 +95,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             }
 
             awalPenyetahunan = (from PayGroupMaint in ent.hr_tr_payroll_group_maintenance
-                                where PayGroupMaint.landscape == LandscapeCache._landscape
+                                where PayGroupMaint.landscape == _landscape
                                       && PayGroupMaint.payroll_group == payUser.PayGroup
                                 select PayGroupMaint.retro_limitation).FirstOrDefault();
 
@@ -115,7 +115,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // means a full 12 months.
             if (currentAssignment != null)
             {
-                var dataEmpType = empType.Where(o => (o.emp_type == currentAssignment.emp_type)
+                var dataEmpType = empType.Where(o => (o.emp_type == currentAssignment.employee_type)
                                                             && (string.IsNullOrWhiteSpace(o.default_flag)
                                                              || o.default_flag.ToUpper().Equals(MenuConfigurationCache.Instance.stInsideOutside))).FirstOrDefault();
 

@@ -12,9 +12,9 @@ using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data.SqlTypes;
-using System.Data.Objects;
-using System.Data.Objects.SqlClient;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.SqlServer;
+using System.Data.Entity.Core.EntityClient;
 
 using SoldeVex.ZentaRa.Product.Core.DataContract;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
@@ -24,7 +24,6 @@ using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.WebState;
 using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
-using EFExtensions;
 
 using log4net;
 
@@ -34,6 +33,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 {
     public partial class HR_PY
     {
+        string gf, gg, gk, gl;
+        HttpSessionState gh;
+        bool gi, gj;
 
         public string _landscape
         {
@@ -122,6 +124,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         /// Employee status code compared against to detect a terminated employee.
         /// </summary>
         public string employee_status_code_termination = "04";
+        /// <summary>
+        /// Tax status of the employee being run, set by the payroll run from the basic pay.
+        /// </summary>
+        public string employee_tax_status = "";
         /// <summary>
         /// Day-type flag that marks a working day.
         /// </summary>

@@ -10,7 +10,6 @@ using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.WebState;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
-using EF = SoldeVex.ZentaRa.Product.Core.DataComponent.EFExtensions;
 using System.Web;
 using SoldeVex.Core.DataAccess;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
@@ -29,7 +28,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // has no configuration row is dropped here and never pays.
             IEnumerable<Tuple<string, string, string, string, string, string, string, string, DC.hr_cu0300>> joinedTable = (from x in _overtimeBracketConf
                                                                                                                         from y in _wageTypesConf
-                                                                                                                        where x.wagetype == y.wage_type
+                                                                                                                        where x.wagetype == y.code
                                                                                                                         select new Tuple<string, string, string, string, string, string, string, string, DC.hr_cu0300>(x.wstype, x.daytype, x.wagetype, y.description, x.minimum, x.maximum, x.intervallow, x.intervalhigh, y));
 
             // persOvertimeCombineDict

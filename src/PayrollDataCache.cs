@@ -6,8 +6,8 @@ using System.Diagnostics;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using log4net;
-using System.Data.Objects;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Objects.DataClasses;
 
 namespace SoldeVex.ZentaRa.Product.HR.PY
 {

@@ -1,6 +1,6 @@
 using System.Data.Entity;
 using System.Data.Common;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlClient;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.Core.DataContract;
