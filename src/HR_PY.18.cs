@@ -122,7 +122,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     if (currentrow != null)
                     {
 
-                        decimal mdAmount = isEncrypted == "1" ? decimal.Parse(sqlLib.SDE(currentrow.amount, "YOUR_PAYROLL_KEY")) : decimal.Parse(currentrow.amount); //amount
+                        decimal mdAmount = isEncrypted == "1" ? decimal.Parse(sqlLib.SDE(currentrow.amount, "<payroll-encryption-key>")) : decimal.Parse(currentrow.amount); //amount
 
                         // The check is inclusive. With a previous amount of 1500, 3000 warns and
                         // 2999.99 does not. A stored zero makes any non-zero amount warn.
@@ -149,7 +149,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         // When payroll encryption is on, the stored amount is decrypted before
                         // parsing. A plain stored value that is not numeric makes decimal.Parse
                         // throw.
-                        decimal mdAmount = encStat == "1" ? decimal.Parse(sqlLib.SDE(currentrow.amount, "YOUR_PAYROLL_KEY")) : decimal.Parse(currentrow.amount); //amount
+                        decimal mdAmount = encStat == "1" ? decimal.Parse(sqlLib.SDE(currentrow.amount, "<payroll-encryption-key>")) : decimal.Parse(currentrow.amount); //amount
 
                         if ((2 * mdAmount) <= optAmount && optAmount != 0)
                         {

@@ -73,7 +73,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         {
                             // When payroll encryption is on for the period, the stored amount is
                             // ciphertext and must be decrypted before parsing.
-                            decimal last_amount = (stat == "1") ? decimal.Parse(SQLUtil.SDE(last_level.amount, "PAYROLL_ENCRYPTION_KEY")) : decimal.Parse(last_level.amount);
+                            decimal last_amount = (stat == "1") ? decimal.Parse(SQLUtil.SDE(last_level.amount, "<payroll-encryption-key>")) : decimal.Parse(last_level.amount);
                             // The warning fires at exactly twice the previous amount as well. A
                             // zero new amount never warns. Unlike the grade check, this does not
                             // return early; the result falls through to the final return.
@@ -90,7 +90,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         hr_md_emp_md0005 last_level = q.Where(x => x.start_date.CompareTo(start_date) <= 0 && x.wage_type == wage_type).FirstOrDefault();
                         if (last_level != null)
                         {
-                            decimal last_amount = (stat == "1") ? decimal.Parse(SQLUtil.SDE(last_level.amount, "PAYROLL_ENCRYPTION_KEY")) : decimal.Parse(last_level.amount);
+                            decimal last_amount = (stat == "1") ? decimal.Parse(SQLUtil.SDE(last_level.amount, "<payroll-encryption-key>")) : decimal.Parse(last_level.amount);
                             if ((2 * last_amount <= amount) && amount != 0) { result.type = "W"; result.action = "1"; result.text = "The Amount specified in the specified Time Period is greater than 2x amount Period Before.\nAre you sure to save changes to the Server?"; };
                         }
 

@@ -25,9 +25,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         {
             System.Net.Mail.SmtpClient sc = new System.Net.Mail.SmtpClient();
             sc.Credentials = new System.Net.NetworkCredential(emailFrom, password);
-            sc.Host = "smtp.gmail.com";
-            sc.Port = 587;
-            sc.EnableSsl = true;
+            sc.Host = System.Configuration.ConfigurationManager.AppSettings["PaySlipSmtpHost"] ?? "smtp.gmail.com";
+            sc.Port = int.Parse(System.Configuration.ConfigurationManager.AppSettings["PaySlipSmtpPort"] ?? "587");
+            sc.EnableSsl = bool.Parse(System.Configuration.ConfigurationManager.AppSettings["PaySlipSmtpEnableSsl"] ?? "true");
             
             System.Net.Mail.MailMessage newMsg = new System.Net.Mail.MailMessage();
 
@@ -186,7 +186,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                             // key. Convert.ToDecimal throws if the result does not parse, and that
                             // exception escapes the method because it sits outside the try around
                             // Send.
-                            wt_retroActive = Convert.ToDecimal(SQLUtil.SDE(item_retro.amount, "PAYROLL_KEY_PLACEHOLDER"));
+                            wt_retroActive = Convert.ToDecimal(SQLUtil.SDE(item_retro.amount, "<payroll-encryption-key>"));
                         }
                         else
                         {
@@ -198,7 +198,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 string amnt="";
                 if (GetPayrollParam(datePSlip, datePSlip, "ENCRYPTPAYROLL") == "1")
                 {
-                    amnt = SQLUtil.SDE(item.amount, "PAYROLL_KEY_PLACEHOLDER");
+                    amnt = SQLUtil.SDE(item.amount, "<payroll-encryption-key>");
                     totalAmnt_wt = Convert.ToDecimal(amnt) + wt_retroActive;
                 }
                 else
@@ -234,7 +234,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     {
                         if (encrytMethod == "1")
                         {
-                            wt_retroActive = Convert.ToDecimal(SQLUtil.SDE(item_retro.amount, "PAYROLL_KEY_PLACEHOLDER"));
+                            wt_retroActive = Convert.ToDecimal(SQLUtil.SDE(item_retro.amount, "<payroll-encryption-key>"));
                         }
                         else
                         {
@@ -246,7 +246,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 string amnt = "";
                 if (GetPayrollParam(datePSlip, datePSlip, "ENCRYPTPAYROLL") == "1")
                 {
-                    amnt = SQLUtil.SDE(item.amount, "PAYROLL_KEY_PLACEHOLDER");
+                    amnt = SQLUtil.SDE(item.amount, "<payroll-encryption-key>");
                     totalAmnt_wt = Convert.ToDecimal(amnt) + wt_retroActive;
                 }
                 else
@@ -290,7 +290,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             newMsg.IsBodyHtml = true;
             try
             {
-                // The port 587 client with EnableSsl uses STARTTLS and authenticates as emailFrom.
+                // By default the port 587 client with EnableSsl uses STARTTLS; it authenticates as emailFrom.
                 // The client and message are not disposed.
                 sc.Send(newMsg);
             }

@@ -31,6 +31,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 			var _DB = new ZentaRaEntities();
 			WageType wage = null;
 			wage = wageTypesConf.AsParallel().Where(x => x.code == WTTarget).Select(w => new WageType(w.GetCE())).FirstOrDefault();
+			wage.Rate = BaseAmount;
 			// Only "Y" prorates; otherwise the BaseAmount passed in goes straight to the limits.
 			if (wage.Configuration.prorate1 == "Y")
 			{
@@ -149,7 +150,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 			var _DB = new ZentaRaEntities();
 			decimal ump_amount = 0;
 
-			var EmployeeOffice = empAssignment.AsParallel().Select(x => x.employee_office).ToString();
+			var EmployeeOffice = empAssignment.AsParallel().Select(x => x.employee_office).FirstOrDefault();
 			var officeDB = _DB.base_cust_ref_emp_office.Where(a => a.emp_subarea.ToString() == EmployeeOffice);
 			if (officeDB.Count() > 0)
 			{

@@ -271,6 +271,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         private void BindWTToLogTree(ref PayrollLog log, List<WageType> wt)
         {
             if (wt.Count == 0) return;
+            // The step's wage types go to the wage type cache under the id the log node carries;
+            // GetWageTypeSpecific reads them back by that id.
+            log.wt_id = Guid.NewGuid().ToString("N");
+            SaveWageTypeCache(wt, log.wt_id);
         }
 
         public PayrollLog CreateLog(string text, string iconCls)

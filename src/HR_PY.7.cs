@@ -173,10 +173,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 // Rate is the unit amount, decrypted first when isEncrypted is "1". Parsing uses
                 // the current culture's number format, so stored amounts must be written in that
                 // format.
-                wt.Rate = isEncrypted == "1" ?  Decimal.Parse(SQLUtil.SDE(wagetype.Amount, "<ENCRYPTION_KEY>"),info) : Decimal.Parse(wagetype.Amount, info);
+                wt.Rate = isEncrypted == "1" ?  Decimal.Parse(SQLUtil.SDE(wagetype.Amount, "<payroll-encryption-key>"),info) : Decimal.Parse(wagetype.Amount, info);
                 // Amount is Number times the unit amount, rounded to 0 decimals in "D" mode. For
                 // example, 2 × 1500.5 gives 3001 before rounding.
-                wt.Amount = isEncrypted == "1" ? SolreraRound(wagetype.Number * Decimal.Parse(SQLUtil.SDE(wagetype.Amount, "<ENCRYPTION_KEY>"),info),0,"D") : SolreraRound(wagetype.Number * Decimal.Parse(wagetype.Amount, info), 0, "D");
+                wt.Amount = isEncrypted == "1" ? SolreraRound(wagetype.Number * Decimal.Parse(SQLUtil.SDE(wagetype.Amount, "<payroll-encryption-key>"),info),0,"D") : SolreraRound(wagetype.Number * Decimal.Parse(wagetype.Amount, info), 0, "D");
                 wt.Curr = wagetype.Curr;
                 wt.Flag = wagetype.Flag;
                 wt.Configuration = wagetype.Configuration;

@@ -154,7 +154,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             List<WageType> copiedWT = new List<WageType>();
             foreach (var wt in sourceWT)
             {
-                var res = wageTypesConf.AsParallel().Where(x => x.Equals(wt.Code)).FirstOrDefault();
+                var res = wageTypesConf.AsParallel().Where(x => x.code == wt.Configuration.wt_foreign).FirstOrDefault();
                 if (res != null)
                 {
                     if (copySourceToDestAndConvertInSource)

@@ -408,7 +408,7 @@ sealed class Engine(NpgsqlConnection pg, Tds w)
         {
             T r;
             try { r = f(false); }
-            catch (PostgresException x) when (x.SqlState == "42P18")
+            catch (PostgresException x) when (x.SqlState is "42P18" or "42P08")
             {
                 if (sp) Raw("ROLLBACK TO SAVEPOINT _stmt");
                 r = f(true);

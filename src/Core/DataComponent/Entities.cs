@@ -81,6 +81,7 @@ namespace SoldeVex.ZentaRa.Product.Core.DataComponent
         public string landscape { get; set; }
         public string mov_reason { get; set; }
         public string time_mgt_pay_elem { get; set; }
+        public string mov_type { get; set; }
     }
 
     public class base_cust_ref_overtimebracket // key: landscape, wstype, daytype, wagetype, minimum
@@ -267,10 +268,18 @@ namespace SoldeVex.ZentaRa.Product.Core.DataComponent
         public string value { get; set; }
     }
 
-    public class hr_cu0310 // key: id
+    public class hr_cu0310 // key: landscape, wage_type, base_wage_type, start_date
     {
-        public int id { get; set; }
         public string landscape { get; set; }
+        public string wage_type { get; set; }
+        public string base_wage_type { get; set; }
+        public string start_date { get; set; }
+        public string end_date { get; set; }
+        public decimal percentage { get; set; }
+        public string min_type { get; set; }
+        public string min_value { get; set; }
+        public string max_type { get; set; }
+        public string max_value { get; set; }
     }
 
     public class hr_cu0311 // key: id
@@ -369,6 +378,9 @@ namespace SoldeVex.ZentaRa.Product.Core.DataComponent
         public string end_date { get; set; }
         public string wage_type { get; set; }
         public string amount { get; set; }
+        public string unit { get; set; }
+        public int duration { get; set; }
+        public string repeatable { get; set; }
     }
 
     public class hr_md_emp_md0015 // key: landscape, emp_id, start_date, end_date
@@ -401,6 +413,7 @@ namespace SoldeVex.ZentaRa.Product.Core.DataComponent
         public string emp_id { get; set; }
         public string start_date { get; set; }
         public string end_date { get; set; }
+        public string work_schedule { get; set; }
     }
 
     public class hr_md_emp_md0018 // key: landscape, emp_id, start_date, end_date
@@ -469,22 +482,26 @@ namespace SoldeVex.ZentaRa.Product.Core.DataComponent
         public string description { get; set; }
     }
 
-    public class hr_tm_day_type // key: id
+    public class hr_tm_day_type // key: landscape, day_type
     {
-        public int id { get; set; }
         public string landscape { get; set; }
+        public string day_type { get; set; }
+        public string flag { get; set; }
     }
 
-    public class hr_tm_public_holiday // key: id
+    public class hr_tm_public_holiday // key: landscape, date
     {
-        public int id { get; set; }
         public string landscape { get; set; }
+        public string date { get; set; }
+        public string day_type { get; set; }
     }
 
-    public class hr_tm_workschedule_calender // key: id
+    public class hr_tm_workschedule_calender // key: landscape, work_schedule, date
     {
-        public int id { get; set; }
         public string landscape { get; set; }
+        public string work_schedule { get; set; }
+        public string date { get; set; }
+        public string day_type { get; set; }
     }
 
     // Payroll results; payroll_key is employee id (8) + run year, run month, pay year, pay month.
