@@ -122,15 +122,17 @@ namespace PayrollExample
         }
 
         /// <summary>
-        /// An employee of pay group PG01 from 1 January 2026: master data, assignment, basic pay
+        /// An employee of pay group PG01, hired on the date given (an assignment from then with the
+        /// hiring movement; the other records from the first of that month): master data, basic pay
         /// with the pay grade and tax status, recurring pay (amounts encrypted), payroll status
         /// waiting for a run, and the NORM work schedule.
         /// </summary>
-        public static void AddEmployee(ZentaRaEntities ent, string empId, string name, string grade, string taxStatus)
+        public static void AddEmployee(ZentaRaEntities ent, string empId, string name, string grade, string taxStatus, string hired = "20260101")
         {
-            const string L = Landscape, from = "20260101", to = "99991231";
+            const string L = Landscape, to = "99991231";
+            string from = hired.Substring(0, 6) + "01";
             ent.hr_md_emp_md0001.AddObject(new hr_md_emp_md0001 { landscape = L, emp_id = empId, start_date = from, end_date = to, full_name = name });
-            ent.hr_md_emp_md0002.AddObject(new hr_md_emp_md0002 { landscape = L, emp_id = empId, start_date = from, end_date = to, pk_status = "Y", payroll_group = PayGroup, employee_area = "JKT", employee_office = "JKT", employee_type = "T1", employee_subtype = "S1", employee_status = "01", tax_office = "T01", start_mov_reason = "H01" });
+            ent.hr_md_emp_md0002.AddObject(new hr_md_emp_md0002 { landscape = L, emp_id = empId, start_date = hired, end_date = to, pk_status = "Y", payroll_group = PayGroup, employee_area = "JKT", employee_office = "JKT", employee_type = "T1", employee_subtype = "S1", employee_status = "01", tax_office = "T01", start_mov_reason = "H01" });
             if (grade != null)
                 ent.hr_md_emp_md0003.AddObject(new hr_md_emp_md0003 { landscape = L, emp_id = empId, start_date = from, end_date = to, pay_industry = "*", pay_area = "*", pay_class = "*", pay_grade = grade, tax_status = taxStatus, payroll_flag = "0" });
             foreach (var wt in new[] { "1000", "1100", "5100" })

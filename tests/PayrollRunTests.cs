@@ -1,33 +1,202 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using PayrollExample;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.Core.DataContract;
 using SoldeVex.ZentaRa.Product.HR.PY;
+using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 using Xunit;
 
 namespace PayrollTests
 {
+    /// <summary>
+    /// PayrollExecution over the sample configuration. Ani (00000001): basic salary 10,000,000
+    /// (grade 3), allowance 1,000,000, 2.5 overtime hours at 50,000, health benefit 4% of basic,
+    /// social security 1% of 11,000,000; Budi (00000002): grade 4 (12,000,000), a 2,000,000 bonus,
+    /// the benefit capped at 450,000.
+    /// </summary>
     public class PayrollRunTests : DatabaseTest
     {
-        [Fact]
-        public void SimulatedRun()
+        readonly HR_PY py;
+
+        public PayrollRunTests()
         {
-            var py = new HR_PY();
-            var control = new SolreraResult();
-            py.CreatePayrollControl("PG01", "S", "202603", "202601", ref control);
+            py = new HR_PY();
+        }
+
+        HR_PY.PayrollLog[] Run(string period, bool simulate, bool forceRetro = false, string retroMonth = "", string retroYear = "", SolreraResult result = null)
+        {
+            result = result ?? new SolreraResult();
+            // Each page request runs payroll on a new HR_PY.
+            new HR_PY().PayrollExecution(period, SampleData.PayGroup, "", "", "", "", "", "", forceRetro, retroMonth, retroYear, simulate, "", ref result);
+            return result.data == null ? null : ((ArrayList)result.data).Cast<HR_PY.PayrollLog>().ToArray();
+        }
+
+        void Control(string status, string period)
+        {
             var result = new SolreraResult();
-            py.PayrollExecution("202603", "PG01", "", "", "", "", "", "", false, "", "", true, "", ref result);
-            var logs = (ArrayList)result.data;
-            var success = (HR_PY.PayrollLog)logs[0];
-            var error = (HR_PY.PayrollLog)logs[1];
-            System.Console.WriteLine(success.text + " / " + error.text + " " + result.message.text);
-            foreach (var e in error.children) System.Console.WriteLine(e.text + ": " + string.Join(" | ", e.children.Select(c => c.text)));
-            Assert.True(result.success);
-            foreach (var emp in new[] { "00000001", "00000002" })
+            if (status == "new") py.CreatePayrollControl(SampleData.PayGroup, "S", period, "202601", ref result);
+            else py.UpdatePayrollControl(SampleData.PayGroup, status, period, ref result);
+        }
+
+        static Dictionary<string, decimal> Amounts(HR_PY.PayrollDataUser user)
+        {
+            return user.WTData.GroupBy(x => x.Code).ToDictionary(g => g.Key, g => g.Sum(x => x.Amount));
+        }
+
+        static decimal Stored<T>(IEnumerable<T> rows, System.Func<T, bool> which, System.Func<T, string> amount)
+        {
+            return rows.Where(which).Select(x => decimal.Parse(SQLUtil.SDE(amount(x), SampleData.Key))).Single();
+        }
+
+        [Fact]
+        public void SimulatedRunCalculatesAndStoresNothing()
+        {
+            Control("new", "202603");
+            var logs = Run("202603", true);
+            Assert.Equal("Success Data ( 2 / 2 )", logs[0].text);
+            var ani = Amounts(py.GetPayrollDataUser("00000001").Single());
+            Assert.Equal(10000000m, ani["1000"]);
+            Assert.Equal(125000m, ani["2000"]);
+            Assert.Equal(11184500m, ani["THP"]);
+            using (var ent = new ZentaRaEntities())
             {
-                var u = py.GetPayrollDataUser(emp).Single();
-                foreach (var w in u.WTData) System.Console.WriteLine(emp + " " + w.Code + " " + w.Number + " x " + w.Rate + " = " + w.Amount);
+                Assert.Empty(ent.hr_tr0301_new);
+                Assert.Empty(ent.hr_tr0302);
             }
+        }
+
+        [Fact]
+        public void RealRunStoresResultsStatusAndLog()
+        {
+            Control("new", "202603");
+            var logs = Run("202603", false);
+            Assert.Equal("Success Data ( 2 / 2 )", logs[0].text);
+            Assert.Contains(logs[0].children, x => x.text == "00000001 - Ani Wijaya");
+
+            var ani = Amounts(py.GetPayrollDataUser("00000001").Single());
+            var budi = Amounts(py.GetPayrollDataUser("00000002").Single());
+            // Ani: gross 11,525,000 in rate category A (2%); Budi: 15,450,000 in category B's top row (5%).
+            Assert.Equal(new[] { 10000000m, 1000000m, 125000m, 400000m, 110000m, 11525000m, 230500m, 11294500m, 11184500m },
+                new[] { "1000", "1100", "2000", "6000", "5100", "TGI", "MT", "NI", "THP" }.Select(c => ani[c]));
+            Assert.Equal(new[] { 12000000m, 2000000m, 450000m, 15450000m, 772500m, 14547500m },
+                new[] { "1000", "3000", "6000", "TGI", "MT", "THP" }.Select(c => budi[c]));
+
+            using (var ent = new ZentaRaEntities())
+            {
+                var rows = ent.hr_tr0301_new.Where(x => x.employee_id == "00000001").ToList();
+                Assert.Equal(ani.Count, rows.Count);
+                Assert.All(rows, x => Assert.Equal("00000001202603202603", x.payroll_key));
+                Assert.Equal(11184500m, Stored(rows, x => x.wage_type == "THP", x => x.amount));
+                Assert.Equal(11525000m, Stored(ent.hr_tr0301_cum_new.ToList(), x => x.employee_id == "00000001" && x.wage_type == "RGI", x => x.amount));
+                Assert.Equal(new[] { "S", "S" }, ent.hr_tr0302.OrderBy(x => x.employee_id).Select(x => x.run_status).ToArray());
+                Assert.All(ent.hr_md_emp_md0015.ToList(), x => Assert.Equal("", x.correction_status));
+            }
+            var log = py.GetPayRunningLogEmployee("00000001", "03-2026").Single();
+            Assert.Contains(log.children.Single().children, x => x.text == "Tax and Take Home Pay" && x.children.Any(c => c.text.StartsWith("WT: MT - MT - 1.0000 - 230,500.00")));
+        }
+
+        [Fact]
+        public void NextMonthAddsToTheCumulativeValuesOfTheFirst()
+        {
+            Control("new", "202603");
+            Run("202603", false);
+            Control("S", "202604");
+            var logs = Run("202604", false);
+            Assert.Equal("Success Data ( 2 / 2 )", logs[0].text);
+            using (var ent = new ZentaRaEntities())
+            {
+                var cum = ent.hr_tr0301_cum_new.Where(x => x.employee_id == "00000001" && x.wage_type == "RGI").ToList();
+                // March 11,525,000 (with overtime) + April 11,400,000.
+                Assert.Equal(22925000m, Stored(cum, x => x.run_period == "202604", x => x.amount));
+                Assert.Equal(11525000m, Stored(cum, x => x.run_period == "202603", x => x.amount));
+            }
+        }
+
+        [Fact]
+        public void RetroRunRecalculatesAnEarlierMonthAndStoresItsDelta()
+        {
+            Control("new", "202603");
+            Run("202603", false);
+            using (var ent = new ZentaRaEntities())
+            {
+                // Ani is promoted to grade 4 from 1 March, entered after March was paid.
+                ent.hr_md_emp_md0003.Single(x => x.emp_id == "00000001").pay_grade = "4";
+                var status = ent.hr_md_emp_md0015.Single(x => x.emp_id == "00000001");
+                status.retro_date = "20260301";
+                status.correction_status = "1";
+                ent.SaveChanges();
+            }
+            Control("S", "202604");
+            Run("202604", false);
+
+            var ani = py.GetPayrollDataUser("00000001").Single();
+            Assert.Equal(12000000m, Amounts(ani)["1000"]);
+            var delta = ani.WTDeltaRetro.ToDictionary(x => x.Code, x => x.Amount);
+            Assert.Equal(2000000m, delta["1000"]);
+            Assert.Equal(50000m, delta["6000"]);
+            Assert.False(delta.ContainsKey("1100"));
+            using (var ent = new ZentaRaEntities())
+            {
+                Assert.Equal(2000000m, Stored(ent.hr_tr0301_retro_new.ToList(), x => x.wage_type == "1000", x => x.amount));
+                Assert.Equal(12000000m, Stored(ent.hr_tr0301_new.ToList(), x => x.payroll_key == "00000001202604202603" && x.wage_type == "1000", x => x.amount));
+            }
+        }
+
+        [Fact]
+        public void EmployeeWhoseDataCannotBeComputedIsReportedWhileOthersSucceed()
+        {
+            using (var ent = new ZentaRaEntities())
+            {
+                SampleData.AddEmployee(ent, "00000003", "Citra Lestari", null, null);
+                ent.SaveChanges();
+            }
+            Control("new", "202603");
+            var logs = Run("202603", false);
+            Assert.Equal("Success Data ( 2 / 3 )", logs[0].text);
+            Assert.Equal("Error Data ( 1 / 3 )", logs[1].text);
+            Assert.True(logs[1].children.Single().err);
+            using (var ent = new ZentaRaEntities())
+            {
+                Assert.Empty(ent.hr_tr0301_new.Where(x => x.employee_id == "00000003"));
+                var status = ent.hr_tr0302.Single(x => x.employee_id == "00000003");
+                Assert.Equal(new[] { "E", "No basic pay of employee 00000003 in pay period 202603" }, new[] { status.run_status, status.run_message });
+            }
+        }
+
+        [Fact]
+        public void BenefitIsProratedFromTheHiringDate()
+        {
+            using (var ent = new ZentaRaEntities())
+            {
+                // Hired on 16 March; the health benefit is prorated over calendar days.
+                SampleData.AddEmployee(ent, "00000004", "Dewi Anggraini", "3", "TK/0", "20260316");
+                ent.hr_cu0300.Single(x => x.code == "6000").prorate1 = "Y";
+                ent.SaveChanges();
+            }
+            Control("new", "202603");
+            Run("202603", true);
+            Assert.Equal(400000m * 16 / 31, Amounts(py.GetPayrollDataUser("00000004").Single())["6000"]);
+        }
+
+        [Fact]
+        public void RunIsRefusedWhenThePayrollControlDoesNotAllowIt()
+        {
+            var result = new SolreraResult();
+            Run("202603", false, result: result);
+            Assert.Equal("Payroll Control Data should be exist in Payroll Running", result.message.text);
+
+            Control("new", "202603");
+            Run("202604", false, result: result);
+            Assert.Equal("Running Payroll Period should be same as the period in Payroll Control Status.", result.message.text);
+            Run("202603", false, true, "12", "2025", result);
+            Assert.Equal("Retro Period should be more or same as the period in Payroll Control Status.", result.message.text);
+            Run("202512", true, result: result);
+            Assert.Equal("Execution Payroll should be greater than or equal the retro limitation period.", result.message.text);
+            Control("C", "202603");
+            Run("202603", false, result: result);
+            Assert.StartsWith("Payroll Control Data is not in Start Mode Payroll.", result.message.text);
         }
     }
 }
