@@ -108,10 +108,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                                         }).ToList();
 
                                 var countHasRunningFailed = vGetPayrollRunTransaction.AsParallel()
-                                        .Where(w => w.run_status == "0").Select(x => x.employee_id).Count();
+                                        .Where(w => w.run_status == "E").Select(x => x.employee_id).Count();
 
                                 var countHasRunningSuccess = vGetPayrollRunTransaction.AsParallel()
-                                        .Where(w => w.run_status == "1").Select(x => x.employee_id).Count();
+                                        .Where(w => w.run_status == "S").Select(x => x.employee_id).Count();
 
                                 Log.Info("Count Data Employee Updated, Need Run Payroll : " + countNeedToRunning);
                                 Log.Info("Count Employee should run payroll in period specified : " + employeeRunningPayroll.Count);
