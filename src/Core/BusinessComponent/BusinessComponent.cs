@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent.ServiceContract;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
@@ -38,7 +39,7 @@ namespace SoldeVex.ZentaRa.Product.Core.BusinessComponent
         /// </summary>
         public void InvokeMethod(string dll_name, string class_name, string method_name, int paramCount, ref object[] objParam)
         {
-            string name = Path.GetFileNameWithoutExtension(dll_name);
+            string name = Regex.Replace(Path.GetFileName(dll_name), @"\.dll$", "", RegexOptions.IgnoreCase);
             Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name)
                 ?? Assembly.LoadFrom(Path.IsPathRooted(dll_name) ? dll_name : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + ".dll"));
             Type type = assembly.GetType(class_name, true);
