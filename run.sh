@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # One command for this checkout: `bash run.sh test` installs what is missing, starts the SQL Server
 # stand-in (stubs/SqlServer, on PostgreSQL), builds and runs the tests under mono, and ends with
-# the line "N passed, N failed".
+# the line "N passed, N failed"; `bash run.sh example` runs the example the same way.
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -30,7 +30,11 @@ test)
     echo "$(( $(num Total) - failed - $(num Skipped) )) passed, $failed failed"
     [ "$failed" -eq 0 ]
     ;;
+example)
+    dotnet build examples/PayrollExample.csproj -c Release -v q -nologo
+    mono examples/bin/Release/net48/PayrollExample.exe
+    ;;
 *)
-    echo "usage: bash run.sh [test]" >&2; exit 2
+    echo "usage: bash run.sh [test|example]" >&2; exit 2
     ;;
 esac

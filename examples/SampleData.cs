@@ -1,8 +1,13 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.SessionState;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
@@ -19,6 +24,28 @@ namespace PayrollExample
     public static class SampleData
     {
         public const string Landscape = "100", PayGroup = "PG01", Key = "<payroll-encryption-key>";
+
+        // Mono's System.Web swaps in its web configuration system, which outside a hosted site finds
+        // no web.config: the program's own configuration file stays the site's configuration.
+        static readonly FieldInfo ConfigSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+        static readonly object ProgramConfig = ConfigurationManager.ConnectionStrings == null ? null : ConfigSystem.GetValue(null);
+
+        /// <summary>
+        /// The host's part: a request of a site rooted at the program's folder (MapPath starts
+        /// there) whose session holds the user and landscape "100", as the suite's pages have.
+        /// </summary>
+        public static void OpenRequest(string user)
+        {
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            var context = new HttpContext(new SimpleWorkerRequest("default.aspx", "", new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer(user, new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            context.Session["userID"] = user;
+            context.Session["landscape"] = Landscape;
+            HttpContext.Current = context;
+            ConfigSystem.SetValue(null, ProgramConfig);
+        }
 
         public static void LoadSchema()
         {

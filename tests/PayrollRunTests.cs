@@ -137,6 +137,12 @@ namespace PayrollTests
             Assert.Equal(2000000m, delta["1000"]);
             Assert.Equal(50000m, delta["6000"]);
             Assert.False(delta.ContainsKey("1100"));
+            // Listed as "(Retro)" rows are the deltas of wage types the run period does not pay:
+            // the recalculated March has no overtime, which the April run does not load.
+            var result = new SolreraResult();
+            py.GetWageType("00000001", ref result);
+            Assert.Contains("{ ID = 2000, Deskripsi = Overtime (Retro), Number = 1.0000, Tarif = -125,000, Value = -125,000, Keterangan = Regular Gross Income; Taxable Income; (Retro) }",
+                ((ArrayList)result.data).Cast<object>().Select(x => x.ToString()));
             using (var ent = new ZentaRaEntities())
             {
                 Assert.Equal(2000000m, Stored(ent.hr_tr0301_retro_new.ToList(), x => x.wage_type == "1000", x => x.amount));
