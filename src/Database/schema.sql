@@ -306,6 +306,10 @@ CREATE TABLE [dbo].[hr_md_emp_md0001] (
     [start_date] nvarchar(50) NOT NULL,
     [end_date] nvarchar(50) NOT NULL,
     [full_name] nvarchar(255),
+    [tax_number] nvarchar(255),
+    [tax_reg_date] nvarchar(50),
+    [address] nvarchar(255),
+    [gender] nvarchar(50),
     PRIMARY KEY ([landscape], [emp_id], [start_date], [end_date]))
 GO
 DROP TABLE IF EXISTS [dbo].[hr_md_emp_md0002]
@@ -323,6 +327,8 @@ CREATE TABLE [dbo].[hr_md_emp_md0002] (
     [employee_status] nvarchar(255),
     [tax_office] nvarchar(255),
     [start_mov_reason] nvarchar(255),
+    [company_code] nvarchar(50),
+    [position] nvarchar(50),
     PRIMARY KEY ([landscape], [emp_id], [start_date], [end_date]))
 GO
 DROP TABLE IF EXISTS [dbo].[hr_md_emp_md0003]
@@ -337,6 +343,7 @@ CREATE TABLE [dbo].[hr_md_emp_md0003] (
     [pay_grade] nvarchar(255),
     [tax_status] nvarchar(255),
     [payroll_flag] nvarchar(255),
+    [dependants] int,
     PRIMARY KEY ([landscape], [emp_id], [start_date], [end_date]))
 GO
 DROP TABLE IF EXISTS [dbo].[hr_md_emp_md0004]
@@ -650,4 +657,66 @@ DELETE FROM [dbo].[hr_tr0301_retro_new] WHERE [landscape] = @landscape
 DELETE FROM [dbo].[hr_tr0300_new] WHERE [landscape] = @landscape AND SUBSTRING([payroll_key], 1, 8) = @emp_id
     AND SUBSTRING([payroll_key], 9, 4) = @run_period_year AND SUBSTRING([payroll_key], 13, 2) = @run_period_month
     AND SUBSTRING([payroll_key], 15, 4) = @pay_period_year AND SUBSTRING([payroll_key], 19, 2) = @pay_period_month
+GO
+DROP PROCEDURE IF EXISTS [dbo].[Rpt_HR_PY_eSPT]
+GO
+-- Yearly e-SPT 1721-A1 rows: one per employee with results in pay periods of @year, within the id
+-- range, whose assignment (md0002) in the last month with results has the company, tax office,
+-- status and payroll group asked for; master data are the records of that month. The amounts are
+-- the year's last values in hr_tr0301_cum_new of the wage types that these payroll parameters
+-- name: A1, A7 REGGRSINCOME; A8 IREGGRSINCOME; A9 TOTGRSINCOME; A10 BIAYAJABATANREG;
+-- A11 BIAYAJABATANIRREG; A13 = A10 + A11; A14, A16 NETINCOME; A17 PTKP; A18 ANNTAXABLENCOMETOT;
+-- A19, A21 ANNTOTTAX; A22, A22b the MONTHTAX of each month's own run (run period = pay period) in
+-- hr_tr0301_new, summed; A23 = A21 - A22; the other amounts and flags 0. A procedure cannot
+-- decrypt: the amounts must be stored plain, as a deployment without encryption (ENCRYPTPAYROLL
+-- "0") stores them.
+CREATE PROCEDURE [dbo].[Rpt_HR_PY_eSPT] @landscape nvarchar(50), @company_code nvarchar(50), @tax_office nvarchar(50),
+    @year nvarchar(4), @employee_status nvarchar(50), @payroll_group nvarchar(50), @emp_id_beg nvarchar(50), @emp_id_end nvarchar(50)
+AS
+SELECT '1721-A1', @year, '0', ROW_NUMBER() OVER (ORDER BY r.e), p.tax_number, p.full_name, p.address, o.description, p.gender,
+    a.employee_status, t.tax_status, '0', t.tax_status, t.dependants, r.m1, r.m2, '0', c.rgi, '0', 0, 0, 0, 0, 0, c.rgi, c.igi, c.tgi,
+    c.fcr, c.fci, 0, c.fcr + c.fci, c.ni, 0, c.ni, c.ptkp, c.atit, c.att, 0, c.att, r.mt, 0, r.mt, c.att - r.mt, 0, '0', '0'
+FROM (SELECT n.employee_id e, MIN(n.pay_period_month) m1, MAX(n.pay_period_month) m2, MAX(n.pay_period) m,
+        SUM(CASE WHEN w.value IS NULL THEN 0 ELSE CAST(n.amount AS decimal(18, 2)) END) mt
+    FROM [dbo].[hr_tr0301_new] n LEFT JOIN [dbo].[hr_cu0307] w ON w.landscape = n.landscape AND w.pay_param = 'MONTHTAX'
+        AND w.value = n.wage_type AND n.run_period = n.pay_period AND n.pay_period BETWEEN LEFT(w.start_date, 6) AND LEFT(w.end_date, 6)
+    WHERE n.landscape = @landscape AND n.pay_period_year = @year AND n.employee_id BETWEEN @emp_id_beg AND @emp_id_end
+    GROUP BY n.employee_id) r
+JOIN (SELECT e, SUM(CASE k WHEN 'REGGRSINCOME' THEN v END) rgi, SUM(CASE k WHEN 'IREGGRSINCOME' THEN v END) igi,
+        SUM(CASE k WHEN 'TOTGRSINCOME' THEN v END) tgi, SUM(CASE k WHEN 'BIAYAJABATANREG' THEN v END) fcr,
+        SUM(CASE k WHEN 'BIAYAJABATANIRREG' THEN v END) fci, SUM(CASE k WHEN 'NETINCOME' THEN v END) ni, SUM(CASE k WHEN 'PTKP' THEN v END) ptkp,
+        SUM(CASE k WHEN 'ANNTAXABLENCOMETOT' THEN v END) atit, SUM(CASE k WHEN 'ANNTOTTAX' THEN v END) att
+    FROM (SELECT c.employee_id e, w.pay_param k, CAST(c.amount AS decimal(18, 2)) v,
+            ROW_NUMBER() OVER (PARTITION BY c.employee_id, w.pay_param ORDER BY c.pay_period DESC, c.run_period DESC) i
+        FROM [dbo].[hr_tr0301_cum_new] c JOIN [dbo].[hr_cu0307] w ON w.landscape = c.landscape AND w.value = c.wage_type
+            AND w.pay_param IN ('REGGRSINCOME', 'IREGGRSINCOME', 'TOTGRSINCOME', 'BIAYAJABATANREG', 'BIAYAJABATANIRREG', 'NETINCOME', 'PTKP', 'ANNTAXABLENCOMETOT', 'ANNTOTTAX')
+            AND c.pay_period BETWEEN LEFT(w.start_date, 6) AND LEFT(w.end_date, 6)
+        WHERE c.landscape = @landscape AND c.pay_period_year = @year) x WHERE i = 1 GROUP BY e) c ON c.e = r.e
+CROSS APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0001] WHERE landscape = @landscape AND emp_id = r.e AND r.m BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) p
+CROSS APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0002] WHERE landscape = @landscape AND emp_id = r.e AND r.m BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) a
+OUTER APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0003] WHERE landscape = @landscape AND emp_id = r.e AND r.m BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) t
+LEFT JOIN [dbo].[hr_md_orm_object] o ON o.landscape = @landscape AND o.class = 'P' AND o.object = a.position AND r.m BETWEEN LEFT(o.start_date, 6) AND LEFT(o.end_date, 6)
+WHERE a.company_code = @company_code AND a.tax_office = @tax_office AND a.employee_status = @employee_status AND a.payroll_group = @payroll_group
+ORDER BY r.e
+GO
+DROP PROCEDURE IF EXISTS [dbo].[Rpt_Product_HR_PY_eSPT_1721_II]
+GO
+-- Monthly e-SPT 1721 II rows: one per employee with results of run period = pay period = @period
+-- (yyyyMM), whose assignment (md0002) in that month has the company, tax office and payroll group
+-- asked for; master data are the records of that month. Penghasilan_Bruto is the amount of the
+-- wage type that TOTGRSINCOME names, PPh_Terutang that of MONTHTAX, both as stored: plain when
+-- ENCRYPTPAYROLL is "0" (a procedure cannot decrypt).
+CREATE PROCEDURE [dbo].[Rpt_Product_HR_PY_eSPT_1721_II] @landscape nvarchar(50), @companycode nvarchar(50), @paygroup nvarchar(50),
+    @period nvarchar(6), @taxoffice nvarchar(50)
+AS
+SELECT RIGHT(@period, 2), LEFT(@period, 4), '0', p.tax_number, p.full_name, a.employee_type, t.tax_status, t.dependants, p.tax_reg_date, r.g, r.t
+FROM (SELECT n.employee_id e, MAX(CASE w.pay_param WHEN 'TOTGRSINCOME' THEN n.amount END) g, MAX(CASE w.pay_param WHEN 'MONTHTAX' THEN n.amount END) t
+    FROM [dbo].[hr_tr0301_new] n JOIN [dbo].[hr_cu0307] w ON w.landscape = n.landscape AND w.value = n.wage_type
+        AND w.pay_param IN ('TOTGRSINCOME', 'MONTHTAX') AND @period BETWEEN LEFT(w.start_date, 6) AND LEFT(w.end_date, 6)
+    WHERE n.landscape = @landscape AND n.run_period = @period AND n.pay_period = @period GROUP BY n.employee_id) r
+CROSS APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0001] WHERE landscape = @landscape AND emp_id = r.e AND @period BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) p
+CROSS APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0002] WHERE landscape = @landscape AND emp_id = r.e AND @period BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) a
+OUTER APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0003] WHERE landscape = @landscape AND emp_id = r.e AND @period BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) t
+WHERE a.company_code = @companycode AND a.tax_office = @taxoffice AND a.payroll_group = @paygroup
+ORDER BY r.e
 GO
