@@ -1,6 +1,6 @@
 // Stand-in for SQL Server, in this project's stubs (stubs/SqlServer). SQL Server cannot be had on
 // the project's machines, so this small server speaks the part of TDS 7.4 that Mono's SqlClient
-// uses (PRELOGIN without encryption, LOGIN7, SQL batches, RPC, transaction manager requests,
+// uses (PRELOGIN without encryption, LOGIN7, SQL batches, RPC, transaction manager requests, MARS,
 // attention) on 127.0.0.1, and hands the work to PostgreSQL: one PostgreSQL connection per client
 // connection, T-SQL rewritten into PostgreSQL's dialect (Translator.cs) and run by Engine.cs.
 // Usage: SqlServer [[127.0.0.1:]port] [PostgreSQL connection string]
@@ -87,6 +87,11 @@ sealed class Session(TcpClient tcp, string pgConn, int spid)
     NpgsqlConnection pg;
     Engine engine;
     int packetSize = 4096;
+    // MARS: after login every TDS packet travels in an SMP DATA packet of one session (sid); the
+    // requests are answered in turn, each on the session it came on, with an open window.
+    bool marsAsked, mars;
+    int sid;
+    readonly Dictionary<int, uint> seqs = [];
 
     public void Run()
     {
@@ -97,7 +102,7 @@ sealed class Session(TcpClient tcp, string pgConn, int spid)
                 w.Clear();
                 switch (type)
                 {
-                    case 0x12: PreLogin(); break;
+                    case 0x12: PreLogin(msg); break;
                     case 0x10: Login(msg); break;
                     case 0x01: Request(status, false, () => engine.Batch(Encoding.Unicode.GetString(msg, Headers(msg), msg.Length - Headers(msg)))); break;
                     case 0x03: Request(status, true, () => Rpc(msg)); break;
@@ -106,6 +111,7 @@ sealed class Session(TcpClient tcp, string pgConn, int spid)
                     default: w.Error(new TsqlError($"TDS packet type {type} is not supported by the SQL Server stand-in.")); w.Done(0xFD, 2, 0, 0); break;
                 }
                 Send();
+                mars |= type == 0x10 && marsAsked && engine != null;
             }
         }
         catch (Exception x) when (x is IOException or SocketException or ObjectDisposedException) { }
@@ -120,17 +126,39 @@ sealed class Session(TcpClient tcp, string pgConn, int spid)
     byte[] Read(out byte type, out byte status)
     {
         var body = new MemoryStream();
-        var h = new byte[8];
         (type, status) = (0, 0);
         for (bool first = true; ; first = false)
         {
-            if (!Fill(h)) return null;
-            var p = new byte[((h[2] << 8) | h[3]) - 8];
-            if (!Fill(p)) return null;
-            body.Write(p);
-            if (first) (type, status) = (h[0], h[1]);
-            if ((h[1] & 1) != 0) return body.ToArray();
+            if (Packet() is not { } p) return null;
+            body.Write(p, 8, p.Length - 8);
+            if (first) (type, status) = (p[0], p[1]);
+            if ((p[1] & 1) != 0) return body.ToArray();
         }
+    }
+
+    /// <summary>The next TDS packet; with MARS out of the next SMP DATA packet (SYN, ACK and FIN
+    /// need no answer), acknowledged unless the answer follows.</summary>
+    byte[] Packet()
+    {
+        for (var h = new byte[mars ? 16 : 8]; Fill(h);)
+        {
+            var p = new byte[(mars ? BitConverter.ToInt32(h, 4) : (h[2] << 8) | h[3]) - h.Length];
+            if (!Fill(p)) break;
+            if (!mars) return [.. h, .. p];
+            if (h[1] != 8) continue;
+            sid = BitConverter.ToUInt16(h, 2);
+            if ((p[1] & 1) == 0) net.Write(Smp(2, []));
+            return p;
+        }
+        return null;
+    }
+
+    byte[] Smp(byte flags, byte[] data)
+    {
+        seqs.TryGetValue(sid, out uint n);
+        if (flags == 8) seqs[sid] = ++n;
+        return [0x53, flags, .. BitConverter.GetBytes((ushort)sid), .. BitConverter.GetBytes(16 + data.Length),
+            .. BitConverter.GetBytes(n), .. BitConverter.GetBytes(int.MaxValue), .. data];
     }
 
     bool Fill(byte[] b)
@@ -150,8 +178,8 @@ sealed class Session(TcpClient tcp, string pgConn, int spid)
         {
             int n = Math.Min(packetSize - 8, data.Length - off);
             bool last = off + n >= data.Length;
-            o.Write([4, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), (byte)(spid >> 8), (byte)spid, id++, 0]);
-            o.Write(data, off, n);
+            byte[] p = [4, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), (byte)(spid >> 8), (byte)spid, id++, 0, .. data.AsSpan(off, n)];
+            o.Write(mars ? Smp(8, p) : p);
             off += n;
         } while (off < data.Length);
         net.Write(o.GetBuffer(), 0, (int)o.Length);
@@ -159,10 +187,12 @@ sealed class Session(TcpClient tcp, string pgConn, int spid)
 
     static int Headers(byte[] m) => BitConverter.ToInt32(m, 0);
 
-    void PreLogin()
+    void PreLogin(byte[] m)
     {
-        // VERSION, ENCRYPTION (2 = not supported), INSTOPT, THREADID, MARS (off)
-        (int Token, byte[] Data)[] opts = [(0, [12, 0, 0x07, 0xD0, 0, 0]), (1, [2]), (2, [0]), (3, [0, 0, 0, 0]), (4, [0])];
+        for (int i = 0; m[i] != 0xFF; i += 5)
+            if (m[i] == 4) marsAsked = m[(m[i + 1] << 8) | m[i + 2]] == 1;
+        // VERSION, ENCRYPTION (2 = not supported), INSTOPT, THREADID, MARS (as the client asks)
+        (int Token, byte[] Data)[] opts = [(0, [12, 0, 0x07, 0xD0, 0, 0]), (1, [2]), (2, [0]), (3, [0, 0, 0, 0]), (4, [(byte)(marsAsked ? 1 : 0)])];
         int off = opts.Length * 5 + 1;
         foreach (var (token, data) in opts)
         {
