@@ -112,7 +112,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             {
                 List<string> emp_id_list = new List<string>();
                 emp_id_list.Add(emp_id);
-                PayrollDataCache.Instance.GetDataCacheFromDB(landscape, startPeriod.Substring(0, 4), emp_id_list, period_type);
+                PayrollDataCache.Instance.GetDataCacheFromDB(landscape, startPeriod.Substring(0, 6), emp_id_list, period_type);
+                PayrollDataCache.Instance.GetPersonalDataCacheFromDB(landscape, startPeriod.Substring(0, 6), emp_id, period_type);
             }
 
             var temp =
