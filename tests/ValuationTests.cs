@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SoldeVex.ZentaRa.Product.HR.PY;
 using Xunit;
 
@@ -16,6 +17,15 @@ namespace PayrollTests
         public void SolreraRoundRoundsToStepsInItsDirection(decimal amount, int decimals, string direction, decimal expected)
         {
             Assert.Equal(expected, HR_PY.SolreraRound(amount, decimals, direction));
+        }
+
+        [Fact]
+        public void VerifyAndRoundingWTRoundsTheRateDownAndRebuildsTheAmount()
+        {
+            var wt = new List<HR_PY.WageType> { new HR_PY.WageType { Number = 2.5m, Rate = 1500.75m, Amount = 1 } };
+            HR_PY.VerifyAndRoundingWT(ref wt);
+            Assert.Equal(1500m, wt[0].Rate);
+            Assert.Equal(3750m, wt[0].Amount);
         }
     }
 }
