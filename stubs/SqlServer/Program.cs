@@ -23,28 +23,11 @@ static class Program
         create or replace function charindex(s text, t text, st int default 1) returns int language sql immutable as $$
           select case when strpos(substr(t, greatest(st, 1)), s) = 0 then 0 else strpos(substr(t, greatest(st, 1)), s) + greatest(st, 1) - 1 end $$;
         create or replace function getdate() returns timestamp language sql stable as $$ select localtimestamp(3) $$;
-        create or replace function getutcdate() returns timestamp language sql stable as $$ select (now() at time zone 'utc')::timestamp(3) $$;
-        create or replace function db_name() returns text language sql stable as $$ select current_database()::text $$;
         create or replace function scope_identity() returns bigint language plpgsql as $$
           begin return lastval(); exception when others then return null; end $$;
         create or replace function object_id(n text, t text default null) returns int language sql stable as $$
           select coalesce(to_regclass(quote_ident(x))::oid::int, (select 1 from _sqlserver_procs where name = x))
           from (select regexp_replace(lower(replace(replace(n, '[', ''), ']', '')), '^.*\.', '') as x) q $$;
-        create or replace function datepart(p text, d timestamp) returns int language sql immutable as $$
-          select case p when 'dow' then extract(dow from d)::int + 1 when 'millisecond' then extract(milliseconds from d)::int % 1000
-          else floor(date_part(p, d))::int end $$;
-        create or replace function dateadd(p text, n int, d timestamp) returns timestamp language sql immutable as $$
-          select case p when 'quarter' then d + make_interval(months => 3 * n) else d + (n || ' ' || p)::interval end $$;
-        create or replace function datediff(p text, a timestamp, b timestamp) returns int language sql immutable as $$
-          select (case p
-            when 'year' then date_part('year', b) - date_part('year', a)
-            when 'quarter' then date_part('year', b) * 4 + date_part('quarter', b) - date_part('year', a) * 4 - date_part('quarter', a)
-            when 'month' then date_part('year', b) * 12 + date_part('month', b) - date_part('year', a) * 12 - date_part('month', a)
-            when 'day' then b::date - a::date
-            when 'week' then ((b::date - date_part('dow', b)::int) - (a::date - date_part('dow', a)::int)) / 7
-            when 'millisecond' then floor(date_part('epoch', b - a) * 1000)
-            else floor(date_part('epoch', date_trunc(p, b) - date_trunc(p, a)) / case p when 'hour' then 3600 when 'minute' then 60 else 1 end)
-          end)::int $$;
         create or replace function _tsum(s int, v int2) returns int language sql immutable as $$ select case when v is null then s else coalesce(s, 0) + v end $$;
         create or replace aggregate tsum(int2) (sfunc = _tsum, stype = int);
         create or replace aggregate tsum(int) (sfunc = int4pl, stype = int);

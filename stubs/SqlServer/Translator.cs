@@ -338,7 +338,6 @@ sealed class Translator(Engine e, List<Tok> t)
         string u0 = t[i].Up, u1 = i + 1 < end ? t[i + 1].Up : "";
         Verb = u0;
         if (u0 == "CREATE" && u1 == "TABLE") return CreateTable(i + 2, end);
-        if (u0 == "ALTER" && u1 == "TABLE") return AlterTable(i + 2, end);
         if (u0 is "CREATE" or "DROP" && u1 is "INDEX" or "UNIQUE" or "CLUSTERED" or "NONCLUSTERED") ddl = true;
         if (u0 == "WITH")
             for (int j = i + 1; j < end && Verb == "WITH"; j++)
@@ -388,34 +387,6 @@ sealed class Translator(Engine e, List<Tok> t)
         return $"{(add ? "ADD COLUMN " : "")}{Ident(t[a].Text)} {type.Sql} {Tr(q, b)}".TrimEnd();
     }
 
-    string AlterTable(int j, int end)
-    {
-        ddl = true;
-        int p = Syntax.NameEnd(t, j);
-        string head = "ALTER TABLE " + Tr(j, p);
-        if (p < end && t[p].Is("WITH")) p++;
-        if (p + 1 < end && t[p].Up is "CHECK" or "NOCHECK" && t[p + 1].Is("CONSTRAINT")) return "";
-        if (p < end && t[p].Up is "CHECK" or "NOCHECK") p++;
-        if (p < end && t[p].Is("ADD"))
-            return head + " " + string.Join(", ", Syntax.Split(t, p + 1, end).Select(d =>
-            {
-                int x = t[d.A].Is("CONSTRAINT") ? d.A + 2 : d.A;
-                if (!t[x].Is("DEFAULT")) return Def(d.A, d.B, true);
-                int f = Top(x, d.B, "FOR");
-                return $"ALTER COLUMN {Ident(t[f + 1].Text)} SET DEFAULT {Tr(x + 1, f)}";
-            }));
-        if (p + 2 < end && t[p].Is("ALTER") && t[p + 1].Is("COLUMN"))
-        {
-            int q = p + 3;
-            string col = Ident(t[p + 2].Text);
-            string s = $"{head} ALTER COLUMN {col} TYPE {Types.Parse(t, ref q, end).Sql}";
-            if (q < end && t[q].Is("NOT")) s += $", ALTER COLUMN {col} SET NOT NULL";
-            else if (q < end && t[q].Is("NULL")) s += $", ALTER COLUMN {col} DROP NOT NULL";
-            return s;
-        }
-        return head + " " + Tr(p, end);
-    }
-
     /// <summary>Tokens to drop before j for a dbo / database prefix (dbo., db..x, db.dbo.x).</summary>
     int Prefix(int j)
     {
@@ -453,25 +424,7 @@ sealed class Translator(Engine e, List<Tok> t)
         return x.Cast != null ? $"CAST(${k} AS {x.Cast})" : "$" + k;
     }
 
-    static string Part(string p, bool days)
-    {
-        string r = p.ToLowerInvariant() switch
-        {
-            "yy" or "yyyy" => "year", "qq" or "q" => "quarter", "mm" or "m" => "month",
-            "dy" or "y" or "dayofyear" => "doy", "dd" or "d" => "day", "wk" or "ww" => "week",
-            "dw" or "w" or "weekday" => "dow", "hh" => "hour", "mi" or "n" => "minute",
-            "ss" or "s" => "second", "ms" => "millisecond", var x => x,
-        };
-        return days && r is "doy" or "dow" ? "day" : r;
-    }
 
-    static string Style(string s) => s switch
-    {
-        "112" => "YYYYMMDD", "23" => "YYYY-MM-DD", "102" => "YYYY.MM.DD", "111" => "YYYY/MM/DD",
-        "101" => "MM/DD/YYYY", "103" => "DD/MM/YYYY", "108" or "8" => "HH24:MI:SS",
-        "120" or "20" => "YYYY-MM-DD HH24:MI:SS", "121" or "21" or "126" => "YYYY-MM-DD HH24:MI:SS.MS",
-        _ => null,
-    };
 
     static void Put(StringBuilder sb, string s)
     {
@@ -540,22 +493,9 @@ sealed class Translator(Engine e, List<Tok> t)
                     continue;
                 case "ISNULL": rename = "coalesce"; break;
                 case "GETDATE" or "SYSDATETIME": rename = "getdate"; break;
-                case "GETUTCDATE" or "SYSUTCDATETIME": rename = "getutcdate"; break;
                 case "CURRENT_TIMESTAMP": rename = "getdate()"; break;
-                case "NEWID": rename = "gen_random_uuid"; break;
-                case "DATALENGTH": rename = "octet_length"; break;
-                case "ATN2": rename = "atan2"; break;
-                case "REPLICATE": rename = "repeat"; break;
                 case "COUNT_BIG": rename = "count"; break;
                 case "SUM" when call: rename = "tsum"; break;
-                case "RAND": rename = "random"; break;
-                case "UNICODE": rename = "ascii"; break;
-                case "LOG" when call: rename = "ln"; break;
-                case "CHAR" or "NCHAR" when call && !ddl: rename = "chr"; break;
-                case "SPACE" when call:
-                    Put(sb, $"repeat(' ', {Tr(j + 2, m)})");
-                    j = m;
-                    continue;
                 case "COUNT" when call:
                 {
                     string s = $"count({Tr(j + 2, m)})";
@@ -572,32 +512,6 @@ sealed class Translator(Engine e, List<Tok> t)
                 {
                     int a = Top(j + 2, m, "AS"), q = a + 1;
                     Put(sb, $"CAST({Tr(j + 2, a)} AS {Types.Parse(t, ref q, m).Sql})");
-                    j = m;
-                    continue;
-                }
-                case "CONVERT" or "TRY_CONVERT" when call:
-                {
-                    var args = Syntax.Split(t, j + 2, m);
-                    int q = args[0].A;
-                    var type = Types.Parse(t, ref q, args[0].B);
-                    string x = Tr(args[1].A, args[1].B);
-                    string fmt = args.Count > 2 && type.IsText ? Style(t[args[2].A].Text) : null;
-                    Put(sb, fmt != null ? $"to_char({x}, '{fmt}')" : $"CAST({x} AS {type.Sql})");
-                    j = m;
-                    continue;
-                }
-                case "DATEPART" or "DATEADD" or "DATEDIFF" when call:
-                    Put(sb, $"{u.ToLowerInvariant()}('{Part(t[j + 2].Text, u != "DATEPART")}', {Tr(j + 4, m)})");
-                    j = m;
-                    continue;
-                case "YEAR" or "MONTH" or "DAY" when call:
-                    Put(sb, $"datepart('{u.ToLowerInvariant()}', {Tr(j + 2, m)})");
-                    j = m;
-                    continue;
-                case "IIF" when call:
-                {
-                    var a = Syntax.Split(t, j + 2, m);
-                    Put(sb, $"CASE WHEN {Tr(a[0].A, a[0].B)} THEN {Tr(a[1].A, a[1].B)} ELSE {Tr(a[2].A, a[2].B)} END");
                     j = m;
                     continue;
                 }

@@ -53,27 +53,24 @@ namespace SoldeVex.Core.DataAccess
             msg = string.Empty;
             try
             {
-                lock (this)
+                if (connection == null || connection.State != ConnectionState.Open)
                 {
-                    if (connection == null || connection.State != ConnectionState.Open)
+                    if (connection != null) connection.Dispose();
+                    connection = new SqlConnection(Config.applicationSt);
+                    connection.Open();
+                }
+                using (var cmd = new SqlCommand(sql, connection))
+                {
+                    foreach (var p in parameters)
+                        cmd.Parameters.AddWithValue(p.Name, p.Value ?? DBNull.Value);
+                    using (var reader = cmd.ExecuteReader())
                     {
-                        if (connection != null) connection.Dispose();
-                        connection = new SqlConnection(Config.applicationSt);
-                        connection.Open();
-                    }
-                    using (var cmd = new SqlCommand(sql, connection))
-                    {
-                        foreach (var p in parameters ?? new DBParameter[0])
-                            cmd.Parameters.AddWithValue(p.Name, p.Value ?? DBNull.Value);
-                        using (var reader = cmd.ExecuteReader())
+                        while (reader.Read())
                         {
-                            while (reader.Read())
-                            {
-                                var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-                                for (int i = 0; i < reader.FieldCount; i++)
-                                    row[reader.GetName(i)] = reader.GetValue(i);
-                                rows.Add(row);
-                            }
+                            var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                            for (int i = 0; i < reader.FieldCount; i++)
+                                row[reader.GetName(i)] = reader.GetValue(i);
+                            rows.Add(row);
                         }
                     }
                 }
