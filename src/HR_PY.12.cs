@@ -157,7 +157,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 {
                     trans.Rollback();
                     result.success = false;
-                    result.message.text = "E";
+                    result.message.type = "E";
                     // The deepest message, up to two levels down, is reported, since Entity
                     // Framework often wraps the database error inside outer exceptions.
                     result.message.text = e.InnerException == null ? e.Message : (e.InnerException.InnerException == null

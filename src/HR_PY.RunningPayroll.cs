@@ -274,19 +274,22 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         }
 
         /// <summary>
-        /// The first and last date of the payroll period type period_type for year and month, from
-        /// hr_tr_payroll_period of landscape (this instance's when empty). Left as they are when
-        /// the period has no row.
+        /// From hr_tr_payroll_period of landscape (this instance's when empty): startDate becomes the
+        /// start of the period year of period_type, the start date of that year's first period
+        /// ("01"), and endDate the end date of the period for year and month. Each is left as it is
+        /// when its period has no row.
         /// </summary>
         public void getpayrolldate(string period_type, string year, string month, string landscape, ref string startDate, ref string endDate)
         {
             if (string.IsNullOrEmpty(landscape)) landscape = _landscape;
             using (ZentaRaEntities ent = new ZentaRaEntities())
             {
-                var period = ent.hr_tr_payroll_period.Where(x => x.landscape == landscape && x.payroll_period == period_type && x.run_period_year == year && x.run_period_month == month).FirstOrDefault();
-                if (period == null) return;
-                startDate = period.start_date;
-                endDate = period.end_date;
+                var periods = ent.hr_tr_payroll_period.Where(x => x.landscape == landscape && x.payroll_period == period_type && x.run_period_year == year
+                    && (x.run_period_month == month || x.run_period_month == "01")).ToList();
+                var first = periods.FirstOrDefault(x => x.run_period_month == "01");
+                var period = periods.FirstOrDefault(x => x.run_period_month == month);
+                if (first != null) startDate = first.start_date;
+                if (period != null) endDate = period.end_date;
             }
         }
     }

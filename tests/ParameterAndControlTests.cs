@@ -232,7 +232,11 @@ namespace PayrollTests
             bool closes = correction == "0" && runs == "SS";
             py.UpdatePayrollControl("PG01", "F", "202603", ref r);
             Assert.Equal(closes, r.success);
-            if (!closes) Assert.StartsWith("You can not close the payroll for period: 202602,", r.message.text);
+            if (!closes)
+            {
+                Assert.StartsWith("You can not close the payroll for period: 202602,", r.message.text);
+                Assert.Equal("E", r.message.type);
+            }
             py.GetPayrollControl("PG01", ref r);
             Assert.Equal(closes ? "F" : "O", Field(r.data, "status"));
             using (var ent = new ZentaRaEntities())

@@ -115,14 +115,26 @@ namespace PayrollTests
         }
 
         [Fact]
-        public void RetroRunRecalculatesAnEarlierMonthAndStoresItsDelta()
+        public void RetroRunRecalculatesAnEarlierMonthFromItsOwnInputAndStoresTheChange()
         {
+            using (var ent = new ZentaRaEntities())
+            {
+                // A one-off bonus of 750,000 for Ani on 20 March.
+                ent.hr_md_emp_md0005.AddObject(new hr_md_emp_md0005 { landscape = SampleData.Landscape, emp_id = "00000001", start_date = "20260320", end_date = "20260320",
+                    wage_type = "3000", amount = SQLUtil.SEN("750000", SampleData.Key), unit = "D", duration = 0, repeatable = "N" });
+                ent.SaveChanges();
+            }
             Control("new", "202603");
             Run("202603", false);
             using (var ent = new ZentaRaEntities())
             {
-                // Ani is promoted to grade 4 from 1 March, entered after March was paid.
-                ent.hr_md_emp_md0003.Single(x => x.emp_id == "00000001").pay_grade = "4";
+                // A transport allowance of 300,000 a month from 1 March, entered after March was paid.
+                var transport = ent.hr_cu0300.Single(x => x.code == "1100");
+                ent.Detach(transport);
+                transport.code = "1200"; transport.description = "Transport Allowance"; transport.valuation = "D";
+                ent.hr_cu0300.AddObject(transport);
+                ent.hr_md_emp_md0004.AddObject(new hr_md_emp_md0004 { landscape = SampleData.Landscape, emp_id = "00000001", start_date = "20260301", end_date = "99991231",
+                    wage_type = "1200", number = 1, amount = SQLUtil.SEN("300000", SampleData.Key), currency = "IDR" });
                 var status = ent.hr_md_emp_md0015.Single(x => x.emp_id == "00000001");
                 status.retro_date = "20260301";
                 status.correction_status = "1";
@@ -132,21 +144,16 @@ namespace PayrollTests
             Run("202604", false);
 
             var ani = py.GetPayrollDataUser("00000001").Single();
-            Assert.Equal(12000000m, Amounts(ani)["1000"]);
+            Assert.Equal(300000m, Amounts(ani)["1200"]);
+            // The deltas are the allowance alone: March's overtime and bonus are computed again.
             var delta = ani.WTDeltaRetro.ToDictionary(x => x.Code, x => x.Amount);
-            Assert.Equal(2000000m, delta["1000"]);
-            Assert.Equal(50000m, delta["6000"]);
-            Assert.False(delta.ContainsKey("1100"));
-            // Listed as "(Retro)" rows are the deltas of wage types the run period does not pay:
-            // the recalculated March has no overtime, which the April run does not load.
-            var result = new SolreraResult();
-            py.GetWageType("00000001", ref result);
-            Assert.Contains("{ ID = 2000, Deskripsi = Overtime (Retro), Number = 1.0000, Tarif = -125,000, Value = -125,000, Keterangan = Regular Gross Income; Taxable Income; (Retro) }",
-                ((ArrayList)result.data).Cast<object>().Select(x => x.ToString()));
+            Assert.Equal(new[] { 300000m, 300000m, 300000m }, new[] { "1200", "TGI", "THP" }.Select(c => delta[c]));
+            Assert.False(delta.ContainsKey("2000") || delta.ContainsKey("3000"));
             using (var ent = new ZentaRaEntities())
             {
-                Assert.Equal(2000000m, Stored(ent.hr_tr0301_retro_new.ToList(), x => x.wage_type == "1000", x => x.amount));
-                Assert.Equal(12000000m, Stored(ent.hr_tr0301_new.ToList(), x => x.payroll_key == "00000001202604202603" && x.wage_type == "1000", x => x.amount));
+                Assert.Equal(300000m, Stored(ent.hr_tr0301_retro_new.ToList(), x => x.wage_type == "1200", x => x.amount));
+                var march = ent.hr_tr0301_new.Where(x => x.payroll_key == "00000001202604202603").ToList();
+                Assert.Equal(new[] { 125000m, 750000m }, new[] { "2000", "3000" }.Select(c => Stored(march, x => x.wage_type == c, x => x.amount)));
             }
         }
 

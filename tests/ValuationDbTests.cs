@@ -191,26 +191,28 @@ namespace PayrollTests
         }
 
         // March 2026 as the pay group's calendar has it: 26 February to 25 March.
-        static void ShiftMarch() => Save(ent =>
+        // The 2026 periods run from the 26th: the year from 26 December 2025, March to 25 March.
+        static void ShiftPeriods() => Save(ent =>
         {
+            ent.hr_tr_payroll_period.Single(x => x.run_period_year == "2026" && x.run_period_month == "01").start_date = "20251226";
             var p = ent.hr_tr_payroll_period.Single(x => x.run_period_year == "2026" && x.run_period_month == "03");
             p.start_date = "20260226"; p.end_date = "20260325";
         });
 
         [Fact]
-        public void DataCacheLoadsTheConfigurationOfThePeriodsDates()
+        public void DataCacheLoadsTheConfigurationFromTheStartOfThePeriodYear()
         {
-            ShiftMarch();
+            ShiftPeriods();
             Save(ent =>
             {
-                foreach (var d in new[] { "20260225", "20260226", "20260325", "20260326" })
+                foreach (var d in new[] { "20251225", "20251226", "20260325", "20260326" })
                     ent.base_cust_ref_currency_rate.AddObject(Rate(d, 16000));
-                ent.hr_cu0300.AddObject(new hr_cu0300 { landscape = Landscape, code = "7000", start_date = "20260101", end_date = "20260225", persen = 100 });
+                ent.hr_cu0300.AddObject(new hr_cu0300 { landscape = Landscape, code = "7000", start_date = "20250101", end_date = "20251225", persen = 100 });
             });
             Cache.GetDataCacheFromDB(Landscape, March, new List<string> { E1 }, "M1");
             Assert.Equal(Landscape, Cache.Landscape);
             Assert.Equal("2026", Cache.PeriodYear);
-            Assert.Equal(new[] { "20260226", "20260325" }, Cache.base_cust_ref_currency_rate.Select(x => x.date_rate).OrderBy(x => x));
+            Assert.Equal(new[] { "20251226", "20260325" }, Cache.base_cust_ref_currency_rate.Select(x => x.date_rate).OrderBy(x => x));
             Assert.Contains(Cache.hr_cu0300, x => x.code == "1000");
             Assert.DoesNotContain(Cache.hr_cu0300, x => x.code == "7000");
         }
@@ -218,15 +220,16 @@ namespace PayrollTests
         [Fact]
         public void PersonalDataCacheLoadsOneEmployeesRowsOfThePeriodOrItsYear()
         {
-            ShiftMarch();
+            ShiftPeriods();
             Save(ent =>
             {
                 ent.hr_md_emp_md0004.AddObject(Md4("20260326", "99991231", "2000", 1, "x"));
-                ent.hr_md_emp_md0004.AddObject(Md4("20260101", "20260225", "6000", 1, "x"));
+                ent.hr_md_emp_md0004.AddObject(Md4("20250101", "20251225", "3000", 1, "x"));
+                ent.hr_md_emp_md0004.AddObject(Md4("20251226", "20260225", "6000", 1, "x"));
                 ent.hr_md_emp_md0016.AddObject(new hr_md_emp_md0016 { landscape = Landscape, emp_id = E1, start_date = "20261210", end_date = "20261210", overtime_type = "A", day_before_flag = "0", time_start = "1800", time_end = "1900" });
             });
             Cache.GetPersonalDataCacheFromDB(Landscape, March, E1, "M1");
-            Assert.Equal(new[] { "1000", "1100", "5100" }, Cache.hr_md_emp_md0004.Select(x => x.wage_type).OrderBy(x => x));
+            Assert.Equal(new[] { "1000", "1100", "5100", "6000" }, Cache.hr_md_emp_md0004.Select(x => x.wage_type).OrderBy(x => x));
             // Overtime is loaded up to the end of the year.
             Assert.Equal(new[] { "20260310", "20261210" }, Cache.hr_md_emp_md0016.Select(x => x.start_date).OrderBy(x => x));
         }
