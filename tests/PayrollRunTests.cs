@@ -25,21 +25,6 @@ namespace PayrollTests
             py = new HR_PY();
         }
 
-        HR_PY.PayrollLog[] Run(string period, bool simulate, bool forceRetro = false, string retroMonth = "", string retroYear = "", SolreraResult result = null)
-        {
-            result = result ?? new SolreraResult();
-            // Each page request runs payroll on a new HR_PY.
-            new HR_PY().PayrollExecution(period, SampleData.PayGroup, "", "", "", "", "", "", forceRetro, retroMonth, retroYear, simulate, "", ref result);
-            return result.data == null ? null : ((ArrayList)result.data).Cast<HR_PY.PayrollLog>().ToArray();
-        }
-
-        void Control(string status, string period)
-        {
-            var result = new SolreraResult();
-            if (status == "new") py.CreatePayrollControl(SampleData.PayGroup, "S", period, "202601", ref result);
-            else py.UpdatePayrollControl(SampleData.PayGroup, status, period, ref result);
-        }
-
         static Dictionary<string, decimal> Amounts(HR_PY.PayrollDataUser user)
         {
             return user.WTData.GroupBy(x => x.Code).ToDictionary(g => g.Key, g => g.Sum(x => x.Amount));

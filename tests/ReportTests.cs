@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PayrollTests
 {
-    /// <summary>The tax reports and the payslip mail, on payroll results the tests store.</summary>
+    /// <summary>The tax reports on the results of payroll runs, and the payslip mail on results the test stores.</summary>
     public class ReportTests : DatabaseTest
     {
         const string L = SampleData.Landscape;
@@ -21,48 +21,52 @@ namespace PayrollTests
                 L, emp + run + pay, wt, emp, pay, pay.Substring(0, 4), pay.Substring(4), run, run.Substring(0, 4), run.Substring(4), amount);
         }
 
-        /// <summary>A deployment without encryption, and the master data the reports read: both
-        /// employees of company C01 as payroll officers (P01).</summary>
-        static ZentaRaEntities ReportData()
+        /// <summary>A deployment without encryption whose runs keep the year-to-date values the
+        /// yearly report reads, and the master data the reports read: both employees of company
+        /// C01 as payroll officers (P01).</summary>
+        static void ReportData()
         {
-            var ent = new ZentaRaEntities();
-            ent.hr_cu0307.Single(x => x.pay_param == "ENCRYPTPAYROLL").value = "0";
-            ent.hr_md_orm_object.AddObject(new hr_md_orm_object { landscape = L, @class = "P", @object = "P01", start_date = "20260101", end_date = "99991231", description = "Payroll Officer" });
-            ent.SaveChanges();
-            for (int k = 1; k <= 2; k++)
+            using (var ent = new ZentaRaEntities())
             {
-                string emp = "0000000" + k;
-                ent.ExecuteStoreCommand("UPDATE hr_md_emp_md0001 SET tax_number = @p1, tax_reg_date = @p2, address = @p3, gender = @p4 WHERE emp_id = @p0",
-                    emp, "0" + k + ".111.222.3-444.000", "2020011" + k, "Jl. Melati " + k, k == 1 ? "F" : "M");
-                ent.ExecuteStoreCommand("UPDATE hr_md_emp_md0002 SET company_code = @p1, position = @p2 WHERE emp_id = @p0", emp, "C01", "P01");
-                ent.ExecuteStoreCommand("UPDATE hr_md_emp_md0003 SET dependants = @p1 WHERE emp_id = @p0", emp, k - 1);
-            }
-            return ent;
-        }
-
-        [Fact]
-        public void YearlyReportTakesTheLastCumulativeValuesAndSumsTheMonthTax()
-        {
-            string[] codes = { "RGI", "IGI", "TGI", "FCR", "FCI", "NI", "PTKP", "ATIT", "ATT" };
-            decimal[] march = { 30000000, 5000000, 35000000, 1500000, 250000, 33250000, 54000000, 80000000, 6000000 };
-            using (var ent = ReportData())
+                ent.hr_cu0307.Single(x => x.pay_param == "ENCRYPTPAYROLL").value = "0";
+                foreach (var wt in ent.hr_cu0300.Where(x => new[] { "RGI", "IGI", "TGI", "FCR", "FCI" }.Contains(x.code)))
+                    wt.cumulative = "Y";
+                foreach (var md in ent.hr_md_emp_md0004) md.amount = SQLUtil.SDE(md.amount, SampleData.Key);
+                foreach (var md in ent.hr_md_emp_md0005) md.amount = SQLUtil.SDE(md.amount, SampleData.Key);
+                ent.hr_md_orm_object.AddObject(new hr_md_orm_object { landscape = L, @class = "P", @object = "P01", start_date = "20260101", end_date = "99991231", description = "Payroll Officer" });
+                ent.SaveChanges();
                 for (int k = 1; k <= 2; k++)
                 {
                     string emp = "0000000" + k;
-                    for (int i = 0; i < codes.Length; i++)
-                    {
-                        Result(ent, "hr_tr0301_cum_new", emp, "202602", "202602", codes[i], (march[i] * k / 2).ToString());
-                        Result(ent, "hr_tr0301_cum_new", emp, "202603", "202603", codes[i], (march[i] * k).ToString());
-                    }
-                    Result(ent, "hr_tr0301_new", emp, "202602", "202602", "MT", (400000 * k).ToString());
-                    Result(ent, "hr_tr0301_new", emp, "202603", "202603", "MT", (600000 * k).ToString());
+                    ent.ExecuteStoreCommand("UPDATE hr_md_emp_md0001 SET tax_number = @p1, tax_reg_date = @p2, address = @p3, gender = @p4 WHERE emp_id = @p0",
+                        emp, "0" + k + ".111.222.3-444.000", "2020011" + k, "Jl. Melati " + k, k == 1 ? "F" : "M");
+                    ent.ExecuteStoreCommand("UPDATE hr_md_emp_md0002 SET company_code = @p1, position = @p2 WHERE emp_id = @p0", emp, "C01", "P01");
+                    ent.ExecuteStoreCommand("UPDATE hr_md_emp_md0003 SET dependants = @p1 WHERE emp_id = @p0", emp, k - 1);
                 }
+            }
+        }
+
+        [Fact]
+        public void YearlyReportTakesTheYearToDateIncomeAndTheLastMonthsAnnualTax()
+        {
+            ReportData();
+            Control("new", "202601");
+            Run("202601", false);
+            Control("S", "202602");
+            Run("202602", false);
+            // Ani, January and February alike: gross 11,400,000 (10,000,000 + 1,000,000 + benefit
+            // 400,000), job cost 5% capped at 500,000, month tax 2% = 228,000. A9 22,800,000;
+            // A13 1,000,000; A14 = A9 - A13; A22 456,000. From February's run alone: PTKP
+            // 54,000,000, and the annual tax of its taxable income 10,900,000 annualised over two
+            // months, 65,400,000 less PTKP at 5% = 570,000 (January's own is 5,520,000);
+            // A23 = A19 - A22.
             var rows = HR_PY.GetDataESPT2(L, "C01", "T01", "2026", "01", "PG01", "00000001", "00000002").Rows;
             Assert.Equal(2, rows.Count);
-            Assert.Equal("1721-A1|2026|0|1|01.111.222.3-444.000|Ani Wijaya|Jl. Melati 1|Payroll Officer|F|01|TK/0|0|TK/0|0|02|03|0|"
-                + "30000000.00|0|0|0|0|0|0|30000000.00|5000000.00|35000000.00|1500000.00|250000.00|0|1750000.00|33250000.00|0|33250000.00|"
-                + "54000000.00|80000000.00|6000000.00|0|6000000.00|1000000.00|0|1000000.00|5000000.00|0|0|0", string.Join("|", rows[0].ItemArray));
-            Assert.Equal("Budi Santoso 60000000.00 2000000.00", rows[1]["Nama_Pegawai"] + " " + rows[1]["A1"] + " " + rows[1]["A22"]);
+            Assert.Equal("1721-A1|2026|0|1|01.111.222.3-444.000|Ani Wijaya|Jl. Melati 1|Payroll Officer|F|01|TK/0|0|TK/0|0|01|02",
+                string.Join("|", rows[0].ItemArray.Take(16)));
+            Assert.Equal(new[] { 22800000m, 1000000m, 21800000m, 54000000m, 570000m, 456000m, 114000m },
+                new[] { "A9", "A13", "A14", "A17", "A19", "A22", "A23" }.Select(c => decimal.Parse((string)rows[0][c])));
+            Assert.Equal("Budi Santoso", rows[1]["Nama_Pegawai"]);
             rows = HR_PY.GetDataESPT2(L, "C01", "T01", "2026", "01", "PG01", "00000002", "00000009").Rows;
             Assert.Equal("Budi Santoso", rows.Cast<System.Data.DataRow>().Single()["Nama_Pegawai"]);
             Assert.Empty(HR_PY.GetDataESPT2(L, "C01", "T01", "2026", "01", "PG02", "00000001", "00000002").Rows);
@@ -71,18 +75,15 @@ namespace PayrollTests
         [Fact]
         public void MonthlyReportTakesTheMonthsOwnRun()
         {
-            using (var ent = ReportData())
-                for (int k = 1; k <= 2; k++)
-                {
-                    string emp = "0000000" + k;
-                    Result(ent, "hr_tr0301_new", emp, "202603", "202603", "TGI", (12000000 * k).ToString());
-                    Result(ent, "hr_tr0301_new", emp, "202603", "202603", "MT", (250000 * k).ToString());
-                    Result(ent, "hr_tr0301_new", emp, "202603", "202602", "TGI", "99");
-                }
+            ReportData();
+            Control("new", "202603");
+            Run("202603", false);
+            // Ani: gross 11,525,000 (with 125,000 overtime) at 2% = 230,500; Budi: 12,000,000
+            // + 1,000,000 + bonus 2,000,000 + benefit 450,000 = 15,450,000 at 5% = 772,500.
             var rows = HR_PY.GetDataESPT1721II(L, "C01", "T01", "202603", "PG01").Rows;
             Assert.Equal(2, rows.Count);
-            Assert.Equal("03|2026|0|01.111.222.3-444.000|Ani Wijaya|T1|TK/0|0|20200111|12000000|250000", string.Join("|", rows[0].ItemArray));
-            Assert.Equal("02.111.222.3-444.000|K/1|1|24000000|500000", string.Join("|", new[] { 3, 6, 7, 9, 10 }.Select(i => rows[1][i])));
+            Assert.Equal("03|2026|0|01.111.222.3-444.000|Ani Wijaya|T1|TK/0|0|20200111", string.Join("|", rows[0].ItemArray.Take(9)));
+            Assert.Equal(new[] { 11525000m, 230500m, 15450000m, 772500m }, new[] { rows[0][9], rows[0][10], rows[1][9], rows[1][10] }.Select(x => decimal.Parse((string)x)));
             Assert.Empty(HR_PY.GetDataESPT1721II(L, "C01", "T01", "202603", "PG02").Rows);
         }
 

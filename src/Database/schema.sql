@@ -663,11 +663,12 @@ GO
 -- Yearly e-SPT 1721-A1 rows: one per employee with results in pay periods of @year, within the id
 -- range, whose assignment (md0002) in the last month with results has the company, tax office,
 -- status and payroll group asked for; master data are the records of that month. The amounts are
--- the year's last values in hr_tr0301_cum_new of the wage types that these payroll parameters
--- name: A1, A7 REGGRSINCOME; A8 IREGGRSINCOME; A9 TOTGRSINCOME; A10 BIAYAJABATANREG;
--- A11 BIAYAJABATANIRREG; A13 = A10 + A11; A14, A16 NETINCOME; A17 PTKP; A18 ANNTAXABLENCOMETOT;
--- A19, A21 ANNTOTTAX; A22, A22b the MONTHTAX of each month's own run (run period = pay period) in
--- hr_tr0301_new, summed; A23 = A21 - A22; the other amounts and flags 0. A procedure cannot
+-- those of the wage types that these payroll parameters name. The year's last values in
+-- hr_tr0301_cum_new: A1, A7 REGGRSINCOME; A8 IREGGRSINCOME; A9 TOTGRSINCOME; A10 BIAYAJABATANREG;
+-- A11 BIAYAJABATANIRREG; A13 = A10 + A11; A14, A16 = A9 - A13. Annual values of the last month's
+-- latest run in hr_tr0301_new: A17 PTKP; A18 ANNTAXABLENCOMETOT; A19, A21 ANNTOTTAX. A22, A22b
+-- the MONTHTAX of each month's own run (run period = pay period) in hr_tr0301_new, summed;
+-- A23 = A21 - A22; the other amounts and flags 0. A procedure cannot
 -- decrypt: the amounts must be stored plain, as a deployment without encryption (ENCRYPTPAYROLL
 -- "0") stores them.
 CREATE PROCEDURE [dbo].[Rpt_HR_PY_eSPT] @landscape nvarchar(50), @company_code nvarchar(50), @tax_office nvarchar(50),
@@ -675,7 +676,7 @@ CREATE PROCEDURE [dbo].[Rpt_HR_PY_eSPT] @landscape nvarchar(50), @company_code n
 AS
 SELECT '1721-A1', @year, '0', ROW_NUMBER() OVER (ORDER BY r.e), p.tax_number, p.full_name, p.address, o.description, p.gender,
     a.employee_status, t.tax_status, '0', t.tax_status, t.dependants, r.m1, r.m2, '0', c.rgi, '0', 0, 0, 0, 0, 0, c.rgi, c.igi, c.tgi,
-    c.fcr, c.fci, 0, c.fcr + c.fci, c.ni, 0, c.ni, c.ptkp, c.atit, c.att, 0, c.att, r.mt, 0, r.mt, c.att - r.mt, 0, '0', '0'
+    c.fcr, c.fci, 0, c.fcr + c.fci, c.tgi - c.fcr - c.fci, 0, c.tgi - c.fcr - c.fci, y.ptkp, y.atit, y.att, 0, y.att, r.mt, 0, r.mt, y.att - r.mt, 0, '0', '0'
 FROM (SELECT n.employee_id e, MIN(n.pay_period_month) m1, MAX(n.pay_period_month) m2, MAX(n.pay_period) m,
         SUM(CASE WHEN w.value IS NULL THEN 0 ELSE CAST(n.amount AS decimal(18, 2)) END) mt
     FROM [dbo].[hr_tr0301_new] n LEFT JOIN [dbo].[hr_cu0307] w ON w.landscape = n.landscape AND w.pay_param = 'MONTHTAX'
@@ -684,14 +685,18 @@ FROM (SELECT n.employee_id e, MIN(n.pay_period_month) m1, MAX(n.pay_period_month
     GROUP BY n.employee_id) r
 JOIN (SELECT e, SUM(CASE k WHEN 'REGGRSINCOME' THEN v END) rgi, SUM(CASE k WHEN 'IREGGRSINCOME' THEN v END) igi,
         SUM(CASE k WHEN 'TOTGRSINCOME' THEN v END) tgi, SUM(CASE k WHEN 'BIAYAJABATANREG' THEN v END) fcr,
-        SUM(CASE k WHEN 'BIAYAJABATANIRREG' THEN v END) fci, SUM(CASE k WHEN 'NETINCOME' THEN v END) ni, SUM(CASE k WHEN 'PTKP' THEN v END) ptkp,
-        SUM(CASE k WHEN 'ANNTAXABLENCOMETOT' THEN v END) atit, SUM(CASE k WHEN 'ANNTOTTAX' THEN v END) att
+        SUM(CASE k WHEN 'BIAYAJABATANIRREG' THEN v END) fci
     FROM (SELECT c.employee_id e, w.pay_param k, CAST(c.amount AS decimal(18, 2)) v,
             ROW_NUMBER() OVER (PARTITION BY c.employee_id, w.pay_param ORDER BY c.pay_period DESC, c.run_period DESC) i
         FROM [dbo].[hr_tr0301_cum_new] c JOIN [dbo].[hr_cu0307] w ON w.landscape = c.landscape AND w.value = c.wage_type
-            AND w.pay_param IN ('REGGRSINCOME', 'IREGGRSINCOME', 'TOTGRSINCOME', 'BIAYAJABATANREG', 'BIAYAJABATANIRREG', 'NETINCOME', 'PTKP', 'ANNTAXABLENCOMETOT', 'ANNTOTTAX')
+            AND w.pay_param IN ('REGGRSINCOME', 'IREGGRSINCOME', 'TOTGRSINCOME', 'BIAYAJABATANREG', 'BIAYAJABATANIRREG')
             AND c.pay_period BETWEEN LEFT(w.start_date, 6) AND LEFT(w.end_date, 6)
         WHERE c.landscape = @landscape AND c.pay_period_year = @year) x WHERE i = 1 GROUP BY e) c ON c.e = r.e
+CROSS APPLY (SELECT SUM(CASE k WHEN 'PTKP' THEN v END) ptkp, SUM(CASE k WHEN 'ANNTAXABLENCOMETOT' THEN v END) atit, SUM(CASE k WHEN 'ANNTOTTAX' THEN v END) att
+    FROM (SELECT w.pay_param k, CAST(n.amount AS decimal(18, 2)) v, RANK() OVER (ORDER BY n.run_period DESC) i
+        FROM [dbo].[hr_tr0301_new] n JOIN [dbo].[hr_cu0307] w ON w.landscape = n.landscape AND w.value = n.wage_type
+            AND w.pay_param IN ('PTKP', 'ANNTAXABLENCOMETOT', 'ANNTOTTAX') AND n.pay_period BETWEEN LEFT(w.start_date, 6) AND LEFT(w.end_date, 6)
+        WHERE n.landscape = @landscape AND n.employee_id = r.e AND n.pay_period = r.m) x WHERE i = 1) y
 CROSS APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0001] WHERE landscape = @landscape AND emp_id = r.e AND r.m BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) p
 CROSS APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0002] WHERE landscape = @landscape AND emp_id = r.e AND r.m BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) a
 OUTER APPLY (SELECT TOP 1 * FROM [dbo].[hr_md_emp_md0003] WHERE landscape = @landscape AND emp_id = r.e AND r.m BETWEEN LEFT(start_date, 6) AND LEFT(end_date, 6) ORDER BY start_date DESC) t
