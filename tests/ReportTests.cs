@@ -14,10 +14,10 @@ namespace PayrollTests
     {
         const string L = SampleData.Landscape;
 
-        /// <summary>A result row as the payroll run stores it, in hr_tr0301_new or hr_tr0301_cum_new.</summary>
-        static void Result(ZentaRaEntities ent, string table, string emp, string run, string pay, string wt, string amount)
+        /// <summary>A result row as the payroll run stores it in hr_tr0301_new.</summary>
+        static void Result(ZentaRaEntities ent, string emp, string run, string pay, string wt, string amount)
         {
-            ent.ExecuteStoreCommand("INSERT INTO " + table + " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p10)",
+            ent.ExecuteStoreCommand("INSERT INTO hr_tr0301_new VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p10)",
                 L, emp + run + pay, wt, emp, pay, pay.Substring(0, 4), pay.Substring(4), run, run.Substring(0, 4), run.Substring(4), amount);
         }
 
@@ -95,7 +95,7 @@ namespace PayrollTests
                 ent.base_cust_ref_emp_area.AddObject(new base_cust_ref_emp_area { landscape = L, emp_area = "JKT", description = "Jakarta" });
                 foreach (var r in new[] { new[] { "1000", "10000000", "500000" }, new[] { "1100", "1000000", null }, new[] { "5100", "100000", "20000" } })
                 {
-                    Result(ent, "hr_tr0301_new", "00000001", "202603", "202603", r[0], SQLUtil.SEN(r[1], SampleData.Key));
+                    Result(ent, "00000001", "202603", "202603", r[0], SQLUtil.SEN(r[1], SampleData.Key));
                     if (r[2] != null)
                         ent.hr_tr0301_retro_new.AddObject(new hr_tr0301_retro_new { landscape = L, employee_id = "00000001", run_period_year = "2026", run_period_month = "03",
                             pay_period_year = "2026", pay_period_month = "03", wage_type = r[0], amount = SQLUtil.SEN(r[2], SampleData.Key) });
