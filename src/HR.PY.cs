@@ -47,7 +47,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
             if (wt.Count == 0)
             {
-                // A warning is only logged when I1 wage types exist but none of them matched. If
+                // A warning is logged when I1 wage types exist but none of them matched. If
                 // nothing at all was matched, the I1 entries stay in the list unchanged.
                 if (wtDataNew.Where(x => x.Configuration.valuation == "I1").Count() != 0)
                 {
@@ -57,9 +57,11 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             }
             else
             {
-                // Every I1 entry is dropped once any match exists, not just the matched ones. An
-                // I1 wage type with no valid row therefore leaves the result entirely.
-                wtDataNew.RemoveAll(x => x.Configuration.valuation == "I1");
+                // Only the I1 codes that matched are replaced. An I1 wage type with no valid row
+                // stays unchanged, and the warning is logged for it.
+                wtDataNew.RemoveAll(x => x.Configuration.valuation == "I1" && wt.Any(w => w.Code == x.Code));
+                if (wtDataNew.Any(x => x.Configuration.valuation == "I1"))
+                    log.children.Add(CreateLog("WT Constant Valuation for some wage types specified does not exist", "icon-report_link"));
                 foreach (WageType item in wt)
                 {
                     // Amount is Number times Rate. For example, 2 units at 1500 gives 3000, which
@@ -109,9 +111,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             }
             else
             {
-                // As in the I1 method, all I1 entries are replaced once any match exists, and
-                // unmatched ones are lost.
-                wtDataNew.RemoveAll(x => x.Configuration.valuation == "I1");
+                // As in the I1 method, only the I1 codes that matched are replaced.
+                wtDataNew.RemoveAll(x => x.Configuration.valuation == "I1" && wt.Any(w => w.Code == x.Code));
                 foreach (WageType item in wt)
                 {
                     item.Amount = (item.Number * item.Rate);
@@ -169,9 +170,11 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             }
             else
             {
-                // All I2 entries are removed once any match exists, including I2 wage types that
-                // found no pay-scale row.
-                wtDataNew.RemoveAll(z => z.Configuration.valuation == "I2");
+                // Only the I2 codes that matched are replaced. An I2 wage type that found no
+                // pay-scale row stays unchanged, and the warning is logged for it.
+                wtDataNew.RemoveAll(z => z.Configuration.valuation == "I2" && wt.Any(w => w.Code == z.Code));
+                if (wtDataNew.Any(z => z.Configuration.valuation == "I2"))
+                    log.children.Add(CreateLog("WT Pay Scale Constant Valuation for some wage types specified does not exist", "icon-report_link"));
                 foreach (WageType item in wt)
                 {
                     item.Amount = (item.Number * item.Rate);
@@ -216,7 +219,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             }
             else
             {
-                wtDataNew.RemoveAll(z => z.Configuration.valuation == "I2");
+                wtDataNew.RemoveAll(z => z.Configuration.valuation == "I2" && wt.Any(w => w.Code == z.Code));
                 foreach (WageType item in wt)
                 {
                     item.Amount = (item.Number * item.Rate);
@@ -267,7 +270,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             }
             else
             {
-                // Unlike I1 and I2, only codes that produced a result are replaced. I3 entries
+                // As with I1 and I2, only codes that produced a result are replaced. I3 entries
                 // without a matching base stay as they were.
                 foreach (WageType item in wt)
                 {
@@ -317,10 +320,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             }
             else
             {
-                // Here all I3 entries are removed before adding results, so unmatched I3 wage
-                // types are dropped. Duplicate base codes also leave several entries for one code,
-                // unlike the instance method.
-                wtDataNew.RemoveAll(x => x.Configuration.valuation == "I3");
+                // Only the I3 codes that produced a result are removed before adding results, so
+                // unmatched I3 wage types stay. Duplicate base codes leave several entries for one
+                // code, unlike the instance method.
+                wtDataNew.RemoveAll(x => x.Configuration.valuation == "I3" && wt.Any(w => w.Code == x.Code));
                 foreach (WageType item in wt)
                 {
                     item.Amount = (item.Number * item.Rate);

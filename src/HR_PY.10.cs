@@ -490,9 +490,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             string monthBeforeAwalPeriodPay = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DateStrDB8ToDatetime(PP0101).AddMonths(-1)).Substring(4, 2);
             // Cumulative amounts within the tax year, up to this pay month. These are compared as
             // yyyyMMdd strings. Because the stored cumulative also covers the time before the
-            // tax-year start, APRI is subtracted so that PRI holds only this tax year.
+            // tax-year start, APRI, read from the same code, is subtracted so that PRI holds only
+            // this tax year.
             if ((PP0101.CompareTo(stsPrevPeriodTax) > 0)) {
-                string cu = payUser.cumPayroll.AsParallel().Where(x => (((x.wage_type == prevRegInWTCode) 
+                string cu = payUser.cumPayroll.AsParallel().Where(x => (((x.wage_type == regGrossInWTCode) 
                                 && (x.pay_period.CompareTo(PP0101) <= 0)) 
                                 && (x.run_period.CompareTo(periodRun) <= 0))).OrderByDescending(x => x.pay_period_month).ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumTotPrevRegIncome = (string.IsNullOrEmpty(cu) ? 0 : decimal.Parse(cu));
@@ -987,11 +988,11 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 log.children.Add(CreateLog((csl + " ==> ATIR = ARI - PTKP"), "icon-report_link"));
             }
             // Bracket rates are multiplied by 1.20 by default. The factor drops to 1.00 as soon as
-            // any cached hr_md_emp_md0003 row with payroll_flag "0" has a validity range that
-            // overlaps the calendar year of periodRun. That test reads the whole cache, not only
-            // payBasic.
+            // any cached hr_md_emp_md0003 row of this employee with payroll_flag "0" has a
+            // validity range that overlaps the calendar year of periodRun. That test reads the
+            // employee's rows of the whole cache, not only payBasic.
             decimal taxPercentFactor = decimal.Parse("1.20");
-            System.Collections.Generic.List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0003> payBasicCache = PayrollDataCache.Instance.hr_md_emp_md0003.AsParallel().Where(x => (x.payroll_flag == "0")).ToList();
+            System.Collections.Generic.List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0003> payBasicCache = PayrollDataCache.Instance.hr_md_emp_md0003.AsParallel().Where(x => (x.emp_id == payUser.EmpID && x.payroll_flag == "0")).ToList();
             foreach (SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0003 py in payBasicCache) {
                 if (((Convert.ToInt32(py.start_date) <= Convert.ToInt32((periodRun.Substring(0, 4) + "1231"))) 
                             && (Convert.ToInt32(py.end_date) >= Convert.ToInt32((periodRun.Substring(0, 4) + "0101"))))) {
@@ -1373,7 +1374,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                     // The row with the highest bruto_min_amount covers the open top range. Gross
                     // above its minimum uses its rate directly. Any other gross falls into the row
                     // where min < gross <= max. Example: gross 10,000,000 at a 2% row gives
-                    // 200,000. taxRate2 is null if no row covers the gross.
+                    // 200,000. A gross that no row covers, such as 0, has no month tax.
                     SoldeVex.ZentaRa.Product.Core.DataComponent.hr_cust_py_taxbracket2024 taxRate = ent.hr_cust_py_taxbracket2024.Where(x => (x.tax_category == taxCat.tax_category)).OrderByDescending(x => x.bruto_min_amount).FirstOrDefault();
                     decimal tarifMinimal = taxRate.bruto_min_amount;
                     decimal tax_percentage = taxRate.tax_percentage;
@@ -1385,7 +1386,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                         SoldeVex.ZentaRa.Product.Core.DataComponent.hr_cust_py_taxbracket2024 taxRate2 = ent.hr_cust_py_taxbracket2024.Where(x => (((x.tax_category == taxCat.tax_category) 
                                         && ((sumTotGrossInWT > x.bruto_min_amount) 
                                         && (sumTotGrossInWT <= x.bruto_max_amount))))).FirstOrDefault();
-                        tarifPersentase = taxRate2.tax_percentage;
+                        tarifPersentase = taxRate2 == null ? 0 : taxRate2.tax_percentage;
                     }
                     sumMonthRegTax = (sumTotGrossInWT * (tarifPersentase / 100));
                     // Rounded down to whole units.

@@ -28,7 +28,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 			, List<PersonalWorkShedule> personalWorkSheduleAlongYearProrate_base
 			)
 		{
-			var _DB = new ZentaRaEntities();
+			using var _DB = new ZentaRaEntities();
 			WageType wage = null;
 			wage = wageTypesConf.AsParallel().Where(x => x.code == WTTarget).Select(w => new WageType(w.GetCE())).FirstOrDefault();
 			wage.Rate = BaseAmount;
@@ -147,7 +147,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
 		private decimal GetUMP(List<hr_md_emp_md0002> empAssignment)
 		{
-			var _DB = new ZentaRaEntities();
+			using var _DB = new ZentaRaEntities();
 			decimal ump_amount = 0;
 
 			var EmployeeOffice = empAssignment.AsParallel().Select(x => x.employee_office).FirstOrDefault();

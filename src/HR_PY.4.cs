@@ -187,15 +187,14 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 }
                 // The start and end dates are picked from the period calendar row whose year plus
                 // month text equals the requested period. If no row matches, FirstOrDefault
-                // returns null rather than "", so this check does not catch that case and the
-                // empty-string test alone decides.
+                // returns null, which this check reports as well as an empty date.
                 periodRunAwal = _payroll_date_list
                     .Where(a => a.landscape == _landscape && (a.run_period_year + a.run_period_month) == period)
                     .Select(a => a.start_date).FirstOrDefault();
                 periodRunAkhir = _payroll_date_list
                     .Where(a => a.landscape == _landscape && (a.run_period_year + a.run_period_month) == period)
                     .Select(a => a.end_date).FirstOrDefault();
-                if (periodRunAwal == "" || periodRunAkhir == "")
+                if (string.IsNullOrEmpty(periodRunAwal) || string.IsNullOrEmpty(periodRunAkhir))
                 {
                     result.success = false;
                     result.message.type = "E";
@@ -281,7 +280,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     // This copies the current year's cumulative and monthly payroll rows into
                     // session temp tables. The drop statement after the loop expects these tables
                     // to exist.
-                    var spcreate = string.Format("SELECT * into #view_hr_tr0301_cum_new FROM [dbo].[hr_tr0301_cum_new]  WITH (NOLOCK) WHERE  landscape = '100' and run_period_year ='{0}' SELECT * into #view_hr_tr0301_new FROM [dbo].[hr_tr0301_new]  WITH (NOLOCK) WHERE  landscape = '100' and run_period_year ='{0}'", runYear);
+                    var spcreate = string.Format("SELECT * into #view_hr_tr0301_cum_new FROM [dbo].[hr_tr0301_cum_new]  WITH (NOLOCK) WHERE  landscape = '{1}' and run_period_year ='{0}' SELECT * into #view_hr_tr0301_new FROM [dbo].[hr_tr0301_new]  WITH (NOLOCK) WHERE  landscape = '{1}' and run_period_year ='{0}'", runYear, EscapeSqlLiteral(_landscape));
                     var dResult = (List<Dictionary<string, object>>)DbUtil.Instance.database.ExecuteToDictionary(parameters, out outParameters, spcreate, out msg1);
 
                     emplist.Clear();
@@ -633,14 +632,13 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
 
                     var elapsedMsInsert = DateTime.Now.Subtract(d14).TotalSeconds;
-                    if (!Log.IsDebugEnabled)
+                    if (Log.IsDebugEnabled)
                         Log.DebugFormat("3. Time Execution Save Individual Payroll Log General for Emp ID : {0}", elapsedMsInsert);
                     Log.InfoFormat("3. Time Execution Save Individual Payroll Log General for Emp ID : {0}", elapsedMsInsert);
 
 
                     // calc time of execution running payroll
-                    var d2 = DateTime.Now;
-                    var timeExec2 = DateTime.Now.Subtract(d2).TotalSeconds;
+                    var timeExec2 = DateTime.Now.Subtract(d69).TotalSeconds;
                     Log.InfoFormat("Time Execution Running Payroll total for Emp ID {0} ({1} of {2}) : {3} sec(s)", iUser.EmpID, counterRunning, totalRunning, timeExec2);
 
                     // time spent

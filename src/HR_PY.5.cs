@@ -230,12 +230,12 @@ SELECT *
 INSERT INTO view_hr_tr0301_new
 SELECT *
  FROM hr_tr0301_new
- WHERE landscape = '100'
+ WHERE landscape = '{5}'
  AND employee_id = '{0}'
  AND pay_period_month >='{1}'
  AND pay_period_year ='{2}'
  AND run_period_month < '{3}'
- AND run_period_year ='{4}'", EscapeSqlLiteral(item.EmpID), EscapeSqlLiteral(periodRetro.Substring(4, 2)), ThisYear, EscapeSqlLiteral(period.Substring(4, 2)), ThisYear);
+ AND run_period_year ='{4}'", EscapeSqlLiteral(item.EmpID), EscapeSqlLiteral(periodRetro.Substring(4, 2)), ThisYear, EscapeSqlLiteral(period.Substring(4, 2)), ThisYear, EscapeSqlLiteral(this._landscape));
             // Clears and refills view_hr_tr0301_new for this employee before the monthly rows are
             // read. The returned dictionary is not used afterwards.
             ret = DbUtil.Instance.database.ExecuteToDictionary(paramList, out _out, sqlCommand1, out strError);

@@ -46,17 +46,18 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             string ret;
             using (ZentaRaEntities context = new ZentaRaEntities())
             {
-                // The parameter list is loaded once from the database for this instance's
-                // landscape and reused while it is non-empty. The landscape filter below still
-                // guards against rows cached for another landscape.
-                if (PayrollParamConf == null || PayrollParamConf.Count == 0)
+                // The parameter list is loaded from the database for this instance's landscape
+                // and reused while it holds rows of that landscape. The list read is the one
+                // checked here, even if another request replaces the shared one meanwhile.
+                List<hr_cu0307> conf = PayrollParamConf;
+                if (conf == null || !conf.Any(x => x.landscape == this._landscape))
                 {
-                    PayrollParamConf = context.hr_cu0307.Where(x => x.landscape == this._landscape).ToList();
+                    PayrollParamConf = conf = context.hr_cu0307.Where(x => x.landscape == this._landscape).ToList();
                 }
                 // Date strings are compared ordinally, so they must share one fixed-width format
                 // that sorts chronologically. A row qualifies only if it covers the whole period.
                 // Among those, the one with the latest end date (then latest start date) wins.
-                var temp = from x in PayrollParamConf.AsParallel()
+                var temp = from x in conf.AsParallel()
                            where x.landscape == this._landscape &&
                            x.pay_param == payParam &&
                            x.start_date.CompareTo(sPeriod) <= 0 && x.end_date.CompareTo(ePeriod) >= 0
@@ -80,14 +81,16 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             string ret;
             using (ZentaRaEntities context = new ZentaRaEntities())
             {
-                if (PayrollParamConf == null || PayrollParamConf.Count == 0)
+                List<hr_cu0307> conf = PayrollParamConf;
+                if (conf == null || !conf.Any(x => x.landscape == landscape))
                 {
-                    PayrollParamConf = context.hr_cu0307.Where(x => x.landscape == landscape).ToList();
+                    PayrollParamConf = conf = context.hr_cu0307.Where(x => x.landscape == landscape).ToList();
                 }
-                var temp = from x in PayrollParamConf.AsParallel()
+                var temp = from x in conf.AsParallel()
                            where x.landscape == landscape &&
                            x.pay_param == payParam &&
                            x.start_date.CompareTo(sPeriod) <= 0 && x.end_date.CompareTo(ePeriod) >= 0
+                           orderby x.end_date descending, x.start_date descending
                            select x.value;
                 string result = temp.FirstOrDefault();
                 if (string.IsNullOrEmpty(result))
@@ -105,10 +108,12 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         public static List<WageType> GetRegularPayMD(string emp_id, string landscape, string startPeriod, string endPeriod, string period_type)
         {
             List<WageType> wtList = new List<WageType>();
-            // Reload the shared cache when it has never been filled, or when both the landscape
-            // and the period year (first four characters of startPeriod) differ from the cached
-            // ones. Only this employee's master data is requested on reload.
-            if ((string.IsNullOrEmpty(PayrollDataCache.Instance.Landscape) && string.IsNullOrEmpty(PayrollDataCache.Instance.PeriodYear)) || (landscape.CompareTo(PayrollDataCache.Instance.Landscape) != 0 && startPeriod.Substring(0, 4).CompareTo(PayrollDataCache.Instance.PeriodYear) != 0))
+            // Reload the shared cache when it has never been filled, when the landscape or the
+            // period year (first four characters of startPeriod) differs from the cached ones, or
+            // when it holds no master data of this employee. Only this employee's master data is
+            // requested on reload.
+            if ((string.IsNullOrEmpty(PayrollDataCache.Instance.Landscape) && string.IsNullOrEmpty(PayrollDataCache.Instance.PeriodYear)) || (landscape.CompareTo(PayrollDataCache.Instance.Landscape) != 0 || startPeriod.Substring(0, 4).CompareTo(PayrollDataCache.Instance.PeriodYear) != 0)
+                || PayrollDataCache.Instance.hr_md_emp_md0001 == null || !PayrollDataCache.Instance.hr_md_emp_md0001.Any(x => x.emp_id == emp_id))
             {
                 List<string> emp_id_list = new List<string>();
                 emp_id_list.Add(emp_id);

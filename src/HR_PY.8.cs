@@ -180,7 +180,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     }
                     else
                     {
-                        if (!string.IsNullOrEmpty(destCurr) && destCurr.CompareTo(defCurr) != 0 && sourceWT.AsParallel().Where(x => x.Curr.CompareTo(destCurr) == 0).Count() == 0)
+                        if (!string.IsNullOrEmpty(destCurr) && destCurr.CompareTo(defCurr) != 0 && sourceWT.AsParallel().Where(x => x.Curr == destCurr).Count() == 0)
                         {
                             var wt1 = Utilities.CreateDuplication(wt);
                             wt1.Code = wt.Configuration.wt_foreign;
@@ -256,8 +256,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         {
             List<Dictionary<string, object>> ret = new List<Dictionary<string, object>>();
             const string queryStatement = @"SELECT  * FROM hr_cust_py_custom_logic_running WHERE landscape=@landscape AND logic_group=@logic_group ORDER BY seq ";
-            var conn = new SqlConnection(Config.applicationSt);
-            var cmd = new SqlCommand(queryStatement, conn);
+            using var conn = new SqlConnection(Config.applicationSt);
+            using var cmd = new SqlCommand(queryStatement, conn);
             cmd.CommandType = CommandType.Text;
             if (queryStatement.Contains(@"@landscape"))
             {
@@ -267,7 +267,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             {
                 cmd.Parameters.Add(new SqlParameter("@logic_group", logic_group));
             }
-            var da = new SqlDataAdapter(cmd);
+            using var da = new SqlDataAdapter(cmd);
             var dataSet = new DataTable("hr_cust_py_custom_logic_running");
 
             da.Fill(dataSet);
@@ -276,8 +276,6 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // The column array is taken once and reused for every row.
             ret = dataSet.Rows.Cast<DataRow>().Select(t => dt.ToDictionary(c => c.ColumnName, c => t[c])).ToList();
 
-            conn.Dispose();
-            cmd.Dispose();
             return ret;
         }
 

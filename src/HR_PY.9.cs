@@ -62,8 +62,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                                                  orderby Assignment.start_date descending
                                                  select Assignment).ToList();
 
-            // First() throws when no assignment starts on or after 1 January of the run year.
-            var dataAssignmentLastStartTaxOffice = dataAssignmentReverseAwalToPeriod.First();
+            // When no assignment starts on or after 1 January of the run year, the assignment
+            // open in the pay month, in force since before that date, stands for the year.
+            var dataAssignmentLastStartTaxOffice = dataAssignmentReverseAwalToPeriod.FirstOrDefault() ?? dataAssignment;
 
             var officeList = (from office in ent.base_cust_ref_emp_office
                               where office.landscape == _landscape
@@ -105,7 +106,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
             var currentAssignment = (from Assignment in dataAssignmentReverseAwalToPeriod.AsParallel()
                                      where Assignment.start_date.CompareTo(awalTahun) >= 0
-                                     select Assignment).FirstOrDefault();
+                                     select Assignment).FirstOrDefault() ?? dataAssignment;
 
             string endMonth = "12";
             bool   isSet    = false;

@@ -288,11 +288,14 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         {
             get
             {
-                // The check and creation are not locked, so two threads reading Instance at the
-                // same time on first use can each create an object and one of them is lost.
-                if (instance == null)
+                // The check and creation are locked, so threads reading Instance at the same time
+                // on first use share one object.
+                lock (lockSingleRunPayrollSession)
                 {
-                    instance = new PayrollDataCache();
+                    if (instance == null)
+                    {
+                        instance = new PayrollDataCache();
+                    }
                 }
                 return instance;
             }
@@ -309,7 +312,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             {
                 // Lower bound starts at January 1 of the period's year, e.g. "2024" + "0101" gives
                 // "20240101". period must hold at least six characters (yyyyMM) or Substring
-                // throws, and the catch below then leaves the store with empty lists.
+                // throws, and the catch below logs and throws it, leaving the store with empty
+                // lists.
                 string periodAwalDate = period.Substring(0, 4) + "0101";
                 // Initial upper bound is the period string plus "31", e.g. period "202403" gives
                 // "20240331"; getpayrolldate may overwrite both bounds through ref depending on
@@ -357,8 +361,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     foreach (Dictionary<string, object> clParam in csParameterLogic)
                     {
                         // Only entries whose "executed" value prints as "True" run; a missing key
-                        // throws KeyNotFoundException, which the outer catch logs, stopping all
-                        // later plug-ins.
+                        // throws KeyNotFoundException, which the outer catch logs and throws,
+                        // stopping all later plug-ins.
                         if (clParam["executed"].ToString() != "True")
                             continue;
 
@@ -392,7 +396,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     GC.WaitForPendingFinalizers();
                     // These statements clear the SQL Server plan cache and buffer pool for the
                     // whole server, not only for this context, and need server-level permission; a
-                    // failure is caught by the outer handler and logged.
+                    // failure is logged and thrown by the outer handler.
                     erp.ExecuteSQL("DBCC FREEPROCCACHE;");
                     erp.ExecuteSQL("DBCC DROPCLEANBUFFERS;");
                 }
@@ -400,6 +404,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             catch (Exception ex)
             {
                 Log.Error(ex.Message, ex);
+                throw;
             }
             double executionTime1 = DateTime.Now.Subtract(start).TotalSeconds;
             if (Log.IsDebugEnabled) Log.Debug("Time Execution GetDataCacheFromDB : " + executionTime1);
@@ -427,9 +432,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     // it keep rows starting any time in the rest of the year, not only up to the
                     // period end.
                     string periodAkhirYear = period.Substring(0, 4) + "1231";
-                    // Each list is replaced by a new query result, so on an exception part way
-                    // through, earlier tables hold this employee's rows while later ones still
-                    // hold the previous employee's rows.
+                    // Each list is replaced by a new query result; an exception part way through
+                    // is thrown to the caller, so no payroll runs on the half-loaded lists.
                     this.hr_md_emp_md0001 = erp.hr_md_emp_md0001.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
@@ -583,6 +587,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             catch (Exception ex)
             {
                 Log.Error(ex.Message, ex);
+                throw;
             }
 
             double executionTime1 = DateTime.Now.Subtract(start).TotalSeconds;

@@ -123,8 +123,13 @@ namespace PayrollTests
             Assert.Equal("", py.GetPayrollParam("20261201", "20270131", "ROUNDING"));
             Assert.Equal("1", py.GetPayrollParam("ENCRYPTPAYROLL"));
             Assert.Equal("YEAR", HR_PY.GetPayrollParamStat("100", "20260701", "20260731", "ROUNDING"));
+            Assert.Equal("YEAR", HR_PY.GetPayrollParamStat("100", "20260301", "20260331", "ROUNDING"));
             Assert.Equal("", HR_PY.GetPayrollParamStat("100", "20251201", "20260131", "ROUNDING"));
             Assert.Equal("M", HR_PY.GetPayrollParamStat("100", "CONVTYPECURRHRPAY"));
+            // The settings of another landscape are read although those of "100" are loaded.
+            Assert.Equal("L200", HR_PY.GetPayrollParamStat("200", "20260301", "20260331", "ROUNDING"));
+            Assert.Equal("YEAR", py.GetPayrollParam("20260301", "20260331", "ROUNDING"));
+            Assert.Equal("L200", new HR_PY("200", "tester").GetPayrollParam("20260301", "20260331", "ROUNDING"));
         }
 
         [Fact]

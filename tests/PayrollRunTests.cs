@@ -97,6 +97,8 @@ namespace PayrollTests
                 Assert.Equal(22925000m, Stored(cum, x => x.run_period == "202604", x => x.amount));
                 Assert.Equal(11525000m, Stored(cum, x => x.run_period == "202603", x => x.amount));
             }
+            // Previous regular income of the tax year: March's.
+            Assert.Equal(11525000m, Amounts(py.GetPayrollDataUser("00000001").Single())["PRI"]);
         }
 
         [Fact]
@@ -161,6 +163,41 @@ namespace PayrollTests
                 var status = ent.hr_tr0302.Single(x => x.employee_id == "00000003");
                 Assert.Equal(new[] { "E", "No basic pay of employee 00000003 in pay period 202603" }, new[] { status.run_status, status.run_message });
             }
+        }
+
+        [Fact]
+        public void EmployeesHiredInAnEarlierYearOrWithoutGrossAreTaxed()
+        {
+            using (var ent = new ZentaRaEntities())
+            {
+                SampleData.AddEmployee(ent, "00000005", "Eka Putri", "3", "TK/0", "20240115");
+                // Grade 9 has no pay scale and no allowance is entered: no gross at all.
+                SampleData.AddEmployee(ent, "00000006", "Fajar Nugroho", "9", "TK/0");
+                ent.SaveChanges();
+                ent.hr_md_emp_md0004.DeleteObject(ent.hr_md_emp_md0004.Single(x => x.emp_id == "00000006" && x.wage_type == "1100"));
+                ent.SaveChanges();
+                // Eka's recurring pay is entered from 2024 on: the wage types are valid since then.
+                ent.ExecuteStoreCommand("UPDATE hr_cu0300 SET start_date = @p0", "20240101");
+            }
+            Control("new", "202603");
+            Assert.Equal("Success Data ( 4 / 4 )", Run("202603", true)[0].text);
+            // Eka: 11,400,000 at 2%.
+            Assert.Equal(228000m, Amounts(py.GetPayrollDataUser("00000005").Single())["MT"]);
+            var fajar = Amounts(py.GetPayrollDataUser("00000006").Single());
+            Assert.Equal(new[] { 0m, 0m }, new[] { "TGI", "MT" }.Select(c => fajar[c]));
+        }
+
+        [Fact]
+        public void BenefitIsRaisedToTheMinimumWageOfTheEmployeesOffice()
+        {
+            using (var ent = new ZentaRaEntities())
+            {
+                ent.hr_cu0310.Single().min_type = "UMP";
+                ent.SaveChanges();
+            }
+            Control("new", "202603");
+            Run("202603", true);
+            Assert.Equal(5000000m, Amounts(py.GetPayrollDataUser("00000001").Single())["6000"]);
         }
 
         [Fact]

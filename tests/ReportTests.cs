@@ -57,14 +57,15 @@ namespace PayrollTests
             // Ani, January and February alike: gross 11,400,000 (10,000,000 + 1,000,000 + benefit
             // 400,000), job cost 5% capped at 500,000, month tax 2% = 228,000. A9 22,800,000;
             // A13 1,000,000; A14 = A9 - A13; A22 456,000. From February's run alone: PTKP
-            // 54,000,000, and the annual tax of its taxable income 10,900,000 annualised over two
-            // months, 65,400,000 less PTKP at 5% = 570,000 (January's own is 5,520,000);
+            // 54,000,000, and the annual tax of its taxable income 10,900,000 plus January's
+            // regular income 11,400,000 annualised over two months, 133,800,000 less PTKP:
+            // 60,000,000 at 5% and 19,800,000 at 15% = 5,970,000 (January's own is 5,520,000);
             // A23 = A19 - A22.
             var rows = HR_PY.GetDataESPT2(L, "C01", "T01", "2026", "01", "PG01", "00000001", "00000002").Rows;
             Assert.Equal(2, rows.Count);
             Assert.Equal("1721-A1|2026|0|1|01.111.222.3-444.000|Ani Wijaya|Jl. Melati 1|Payroll Officer|F|01|TK/0|0|TK/0|0|01|02",
                 string.Join("|", rows[0].ItemArray.Take(16)));
-            Assert.Equal(new[] { 22800000m, 1000000m, 21800000m, 54000000m, 570000m, 456000m, 114000m },
+            Assert.Equal(new[] { 22800000m, 1000000m, 21800000m, 54000000m, 5970000m, 456000m, 5514000m },
                 new[] { "A9", "A13", "A14", "A17", "A19", "A22", "A23" }.Select(c => decimal.Parse((string)rows[0][c])));
             Assert.Equal("Budi Santoso", rows[1]["Nama_Pegawai"]);
             rows = HR_PY.GetDataESPT2(L, "C01", "T01", "2026", "01", "PG01", "00000002", "00000009").Rows;

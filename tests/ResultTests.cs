@@ -207,6 +207,13 @@ namespace PayrollTests
             // Cumulations from the month before the retro period on, decrypted.
             Assert.Equal(new[] { "202601 202601 100", "202601 202602 150", "202602 202602 200" },
                 item.cumPayroll.Select(x => x.pay_period + " " + x.run_period + " " + x.amount).OrderBy(x => x));
+
+            // A run of landscape "200" copies that landscape's rows.
+            Save(ent => ent.hr_tr0301_new.AddObject(Res(E1, "202602", "202602", "1000", "700", land: "200")));
+            PayrollDataCache.Instance.hr_md_emp_md0002.ForEach(x => x.landscape = "200");
+            WithViewTables(() => new HR_PY("200", "tester").GetHistPayrollEmployee(User(E1), "202602", "202603"));
+            using (var ent = new ZentaRaEntities())
+                Assert.Equal(new[] { "200" }, ent.ExecuteStoreQuery<string>("SELECT landscape FROM view_hr_tr0301_new"));
         }
     }
 }

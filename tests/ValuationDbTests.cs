@@ -46,6 +46,10 @@ namespace PayrollTests
 
         static HR_PY.PayrollLog Log() => new HR_PY.PayrollLog { children = new List<HR_PY.PayrollLog>() };
 
+        // A wage type of the given valuation that no constant, pay scale or base is configured for.
+        static HR_PY.WageType Unvalued(string code, string valuation) =>
+            new HR_PY.WageType(new hr_cu0300 { code = code, valuation = valuation, @base = "/900" }) { StartDate = "20260301", EndDate = "20260331", Rate = 7, Amount = 7 };
+
         static void LoadCache(string emp)
         {
             Cache.GetDataCacheFromDB(Landscape, March, new List<string> { emp }, "M1");
@@ -75,6 +79,15 @@ namespace PayrollTests
         }
 
         [Fact]
+        public void RegularPayReloadsTheCacheForAnotherEmployeeOrYear()
+        {
+            Save(ent => ent.hr_md_emp_md0004.AddObject(Md4("20270101", "99991231", "2000", 1, SQLUtil.SEN("5", Key))));
+            LoadCache(E1);
+            Assert.Equal(new[] { "1000", "1100", "5100" }, HR_PY.GetRegularPayMD(E2, Landscape, "20260301", "20260331", "M1").Select(x => x.Code).OrderBy(x => x));
+            Assert.Contains("2000", HR_PY.GetRegularPayMD(E1, Landscape, "20270101", "20270131", "M1").Select(x => x.Code));
+        }
+
+        [Fact]
         public void ConstantValuationI1ClipsToTheConstantAndRoundsDownWhereExtKeepsDecimals()
         {
             Save(ent =>
@@ -83,14 +96,15 @@ namespace PayrollTests
                 ent.hr_cu0303.AddObject(new hr_cu0303 { landscape = Landscape, wage_type = "2000", start_date = "20260315", end_date = "99991231", amount = 50000 });
             });
             var py = Init();
-            var wt = new List<HR_PY.WageType> { W(py, "1100", 2), W(py, "2000", 0.33333m), W(py, "1000", 1) };
+            var wt = new List<HR_PY.WageType> { W(py, "1100", 2), W(py, "2000", 0.33333m), W(py, "1000", 1), Unvalued("1200", "I1") };
             var ext = wt.ToList();
             var log = Log();
             py.BacaTarifWageTypeI1("20260301", "20260331", ref wt, ref log);
-            Assert.Equal(new[] { "1000 1 x 0 = 0 20260301", "1100 2 x 1000000 = 2000000 20260301", "2000 0.33333 x 50000 = 16666 20260315" }, Show(wt));
-            Assert.Equal(2, log.children.Count);
+            // 1200 has no constant: it stays as it came, with a warning.
+            Assert.Equal(new[] { "1000 1 x 0 = 0 20260301", "1100 2 x 1000000 = 2000000 20260301", "1200 1 x 7 = 7 20260301", "2000 0.33333 x 50000 = 16666 20260315" }, Show(wt));
+            Assert.Equal(3, log.children.Count);
             HR_PY.BacaTarifWageTypeI1_Ext(Landscape, py.payConstValConf, ref ext);
-            Assert.Equal("2000 0.33333 x 50000 = 16666.5 20260315", Show(ext)[2]);
+            Assert.Equal(new[] { "1200 1 x 7 = 7 20260301", "2000 0.33333 x 50000 = 16666.5 20260315" }, Show(ext).Skip(2));
         }
 
         [Fact]
@@ -99,13 +113,15 @@ namespace PayrollTests
             var py = Init();
             List<hr_md_emp_md0003> basic;
             using (var ent = new ZentaRaEntities()) basic = ent.hr_md_emp_md0003.Where(x => x.emp_id == E2).ToList();
-            var wt = new List<HR_PY.WageType> { W(py, "1000", 0.1234567m), W(py, "1100", 1, 5) };
+            var wt = new List<HR_PY.WageType> { W(py, "1000", 0.1234567m), W(py, "1100", 1, 5), Unvalued("1050", "I2") };
             var ext = wt.ToList();
             var log = Log();
             py.BacaTarifWageTypeI2("20260301", "20260331", basic, ref wt, ref log);
-            Assert.Equal(new[] { "1000 0.1234567 x 12000000 = 1481480 20260301", "1100 1 x 5 = 5 20260301" }, Show(wt));
+            // 1050 has no pay-scale row: it stays as it came, with a warning.
+            Assert.Equal(new[] { "1000 0.1234567 x 12000000 = 1481480 20260301", "1050 1 x 7 = 7 20260301", "1100 1 x 5 = 5 20260301" }, Show(wt));
+            Assert.Contains(log.children, x => x.text == "WT Pay Scale Constant Valuation for some wage types specified does not exist");
             HR_PY.BacaTarifWageTypeI2_Ext(Landscape, py.payScaleConstValConf, basic, ref ext);
-            Assert.Equal("1000 0.1234567 x 12000000 = 1481480.4 20260301", Show(ext)[0]);
+            Assert.Equal(new[] { "1000 0.1234567 x 12000000 = 1481480.4 20260301", "1050 1 x 7 = 7 20260301" }, Show(ext).Take(2));
         }
 
         [Fact]
@@ -113,13 +129,14 @@ namespace PayrollTests
         {
             var py = Init();
             var cum = new List<HR_PY.WageType> { new HR_PY.WageType { Code = "/100", Amount = 11000050 } };
-            var wt = new List<HR_PY.WageType> { W(py, "5100", 1), W(py, "1100", 1, 5) };
+            var wt = new List<HR_PY.WageType> { W(py, "5100", 1), W(py, "1100", 1, 5), Unvalued("5200", "I3") };
             var ext = wt.ToList();
             var log = Log();
             py.BacaTarifWageTypeI3(cum, ref wt, ref log);
-            Assert.Equal(new[] { "1100 1 x 5 = 5 20260301", "5100 1 x 110000.5 = 110000 20260301" }, Show(wt));
+            Assert.Equal(new[] { "1100 1 x 5 = 5 20260301", "5100 1 x 110000.5 = 110000 20260301", "5200 1 x 7 = 7 20260301" }, Show(wt));
             HR_PY.BacaTarifWageTypeI3_Ext(cum, ref ext);
-            Assert.Equal("5100 1 x 110000.5 = 110000.5 20260301", Show(ext)[1]);
+            // 5200's base has no amount: it stays as it came.
+            Assert.Equal(new[] { "5100 1 x 110000.5 = 110000.5 20260301", "5200 1 x 7 = 7 20260301" }, Show(ext).Skip(1));
         }
 
         // 1000 twice (the later one counts for GetCumulationWT), 1100 at 50 %, 2000 not cumulated.
@@ -166,6 +183,11 @@ namespace PayrollTests
             py.GenerateForeignWT(ref wt, true, "M", "20260315", "IDR", "IDR");
             Assert.Equal(new[] { "1000 IDR 2 x 1600000 = 3200000", "1100 IDR 1 x 1000000 = 1000000", "1001 USD 2 x 100 = 200 Basic Salary (USD)" },
                 wt.Select(x => x.Code + " " + x.Curr + " " + N(x.Number) + " x " + N(x.Rate) + " = " + N(x.Amount) + (x.Code == "1001" ? " " + x.Description : "")));
+            // Without copying: a converted copy in the destination currency, also when an item has no currency.
+            wt = new List<HR_PY.WageType> { W(py, "1000", 2, 100, "USD"), W(py, "1100", 1, 1000000, null) };
+            py.GenerateForeignWT(ref wt, false, "M", "20260315", "USD", "IDR");
+            var copy = wt.Single(x => x.Code == "1001");
+            Assert.Equal("IDR 2 x 1600000 = 3200000", copy.Curr + " " + N(copy.Number) + " x " + N(copy.Rate) + " = " + N(copy.Amount));
         }
 
         [Fact]
@@ -232,6 +254,15 @@ namespace PayrollTests
             Assert.Equal(new[] { "1000", "1100", "5100", "6000" }, Cache.hr_md_emp_md0004.Select(x => x.wage_type).OrderBy(x => x));
             // Overtime is loaded up to the end of the year.
             Assert.Equal(new[] { "20260310", "20261210" }, Cache.hr_md_emp_md0016.Select(x => x.start_date).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void DataCacheLoadFailuresAreThrown()
+        {
+            Save(ent => ent.ExecuteStoreCommand("DROP TABLE hr_cu0312"));
+            Assert.ThrowsAny<System.Exception>(() => Cache.GetDataCacheFromDB(Landscape, March, new List<string> { E1 }, "M1"));
+            Save(ent => ent.ExecuteStoreCommand("DROP TABLE hr_md_emp_md0125"));
+            Assert.ThrowsAny<System.Exception>(() => Cache.GetPersonalDataCacheFromDB(Landscape, March, E1, "M1"));
         }
 
         [Fact]
