@@ -59,9 +59,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
                             #region check some MD Data employee more than one in specified Payroll Period
 
-                                // Correction flags are read for the whole landscape, not only this
-                                // pay group, so a pending correction for any employee blocks
-                                // closing.
+                                // Correction flags are read for the whole landscape; only those of
+                                // this pay group's employees are counted below.
                                 var vGetMDBeforeHistory = ent.hr_md_emp_md0015
                                         .Where(x=> x.landscape == this._landscape)
                                         .Select(x => new
@@ -94,14 +93,13 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                                 List<string> employeeRunningPayroll = vGetEmployeeData.Distinct().ToList();
 
                                 var countNeedToRunning = vGetMDBeforeHistory.AsParallel()
-                                        .Where(x => x.correction_status == "1").Select(x => x.emp_id).Count();
+                                        .Where(x => x.correction_status == "1" && employeeRunningPayroll.Contains(x.emp_id)).Select(x => x.emp_id).Count();
 
-                                // Run results are filtered by landscape and run period only, not
-                                // by pay group, so runs from other groups in the same period add
-                                // to these counts.
+                                // Run results are those of this pay group's employees in the run
+                                // period, so runs from other groups do not add to these counts.
                                 var vGetPayrollRunTransaction = ent.hr_tr0302
                                         .Where(x => x.landscape == this._landscape && x.run_period_month == run_period_month 
-                                            && x.run_period_year == run_period_year)
+                                            && x.run_period_year == run_period_year && employeeRunningPayroll.Contains(x.employee_id))
                                         .Select(x=> new {
                                             employee_id = x.employee_id,
                                             run_status =x.run_status

@@ -124,6 +124,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     ent.Connection.Close();
                 }
                 if (trans != null) trans.Dispose();
+                ent.Dispose();
             }
         }
 

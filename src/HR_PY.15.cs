@@ -44,12 +44,11 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
                         List<hr_cu0304_summary> hr_cu0304_summary_list = ctx.hr_cu0304_summary.Where(x => x.landscape == _landscape).ToList();
 
-                        // Grade bounds come from the first and last codes in the string-sorted
-                        // list, so this assumes every grade code parses as an integer and sorts
-                        // the same way as text as it does as a number; a non-numeric code throws
+                        // Grade bounds are the lowest and highest codes as numbers, so this
+                        // assumes every grade code parses as an integer; a non-numeric code throws
                         // and rolls everything back.
-                        int start_pay_grade_range = list_pay_grade.Count != 0 ? int.Parse(list_pay_grade[0]) : 0;
-                        int end_pay_grade_range = list_pay_grade.Count != 0 ? int.Parse(list_pay_grade[list_pay_grade.Count - 1]) : 0;
+                        int start_pay_grade_range = list_pay_grade.Count != 0 ? list_pay_grade.Min(x => int.Parse(x)) : 0;
+                        int end_pay_grade_range = list_pay_grade.Count != 0 ? list_pay_grade.Max(x => int.Parse(x)) : 0;
                         foreach (var one in hr_cu0304_summary_list)
                         {
                             // A "*" bound means the whole range of defined grades. Otherwise the
@@ -64,9 +63,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                                 for (int i = ps_from; i <= ps_to; i++)
                                 {
                                     // A row is written only for a grade whose code equals the loop
-                                    // number as plain text, so a zero-padded code like "03" never
-                                    // matches 3 and is skipped.
-                                    var pay_grade_exist = list_pay_grade.AsParallel().Where(x => x == i.ToString()).FirstOrDefault();
+                                    // number as a number, so a zero-padded code like "03" matches 3.
+                                    var pay_grade_exist = list_pay_grade.AsParallel().Where(x => int.Parse(x) == i).FirstOrDefault();
 
 
                                     if (pay_grade_exist != null)

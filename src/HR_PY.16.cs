@@ -71,7 +71,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             {
                 using (Core.DataComponent.ZentaRaEntities db = new Core.DataComponent.ZentaRaEntities())
                 {
-                    var rl_obj = db.hr_tr0302.Where(x => x.employee_id == emp_id && x.run_period_month == run_month && x.run_period_year == run_year).FirstOrDefault();
+                    var rl_obj = db.hr_tr0302.Where(x => x.landscape == _landscape && x.employee_id == emp_id && x.run_period_month == run_month && x.run_period_year == run_year).FirstOrDefault();
                     // Null is returned for no row, a null log or a zero-length log, the same as
                     // when an exception is caught.
                     if (rl_obj == null)
@@ -118,7 +118,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 {
                     Core.BusinessComponent.Base bc = new Core.BusinessComponent.Base();
 
-                    var rl_obj = db.hr_tr0302.Where(x => x.employee_id == emp_id && x.run_period_month == run_month && x.run_period_year == run_year).FirstOrDefault();
+                    var rl_obj = db.hr_tr0302.Where(x => x.landscape == _landscape && x.employee_id == emp_id && x.run_period_month == run_month && x.run_period_year == run_year).FirstOrDefault();
                     if (rl_obj == null)
                         return ret;
 

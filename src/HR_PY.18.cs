@@ -45,7 +45,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
            ref MessageResult message
            )
         {
-            var mdEntities = new ZentaRaEF();
+            using var mdEntities = new ZentaRaEF();
             // Success is the default, so any path that finds nothing to warn about returns "S".
             message.type = "S";
 

@@ -21,7 +21,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
     {
         public static MessageResult CheckWarning_0003_0004_0005(SystUtility.InfotypeMode infoTypeMode, string md_type, Dictionary<string, object> keys, Dictionary<string, object> data)
         {
-            ZentaRaEntities entities = new ZentaRaEntities();
+            using ZentaRaEntities entities = new ZentaRaEntities();
             MessageResult result = new MessageResult();
             result.type = "S";
             if (infoTypeMode == SystUtility.InfotypeMode.Create)
@@ -145,10 +145,10 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
             using (ZentaRaEntities entities = new ZentaRaEntities())
             {
-                // The month and year maxima are taken independently, so together they need not
-                // describe a single run.
-                var q = entities.hr_tr0301_new.Where(x => x.employee_id == emp_id).Select(x=>x.run_period_month).Max();
-                string run_period_month = q.ToString();
+                // The month of the latest run, so together with the year maximum it describes a
+                // single run; "" when the employee has no results.
+                var q = entities.hr_tr0301_new.Where(x => x.landscape == _landscape && x.employee_id == emp_id).OrderByDescending(x => x.run_period_year).ThenByDescending(x => x.run_period_month).Select(x => x.run_period_month).FirstOrDefault();
+                string run_period_month = q ?? "";
                 return run_period_month;
             }
         }
@@ -157,8 +157,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         {
             using (ZentaRaEntities entities = new ZentaRaEntities())
             {
-                var q = entities.hr_tr0301_new.Where(x => x.employee_id == emp_id).Select(x => x.run_period_year).Max();
-                string run_period_year = q.ToString();
+                var q = entities.hr_tr0301_new.Where(x => x.landscape == _landscape && x.employee_id == emp_id).Select(x => x.run_period_year).Max();
+                string run_period_year = q ?? "";
                 return run_period_year;
             }
         }

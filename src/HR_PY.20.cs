@@ -16,24 +16,23 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
     {
         /// <summary>
         /// Builds one employee's payslip for the month given by monthParam and yearParam and sends
-        /// it as HTML mail. Send failures are caught and written to a local result that is never
-        /// returned, so the caller always sees a normal return.
+        /// it as HTML mail. Send failures are caught and written to the returned result.
         /// </summary>
-        public void SendPaySlipMail(
+        public SolreraResult SendPaySlipMail(
             string empid,string emailAddress,string monthParam,string yearParam, string emailFrom, string password, string branchCode,
              string positionCode, string gradeCode, string orgCode)
         {
-            System.Net.Mail.SmtpClient sc = new System.Net.Mail.SmtpClient();
+            using System.Net.Mail.SmtpClient sc = new System.Net.Mail.SmtpClient();
             sc.Credentials = new System.Net.NetworkCredential(emailFrom, password);
             sc.Host = System.Configuration.ConfigurationManager.AppSettings["PaySlipSmtpHost"] ?? "smtp.gmail.com";
             sc.Port = int.Parse(System.Configuration.ConfigurationManager.AppSettings["PaySlipSmtpPort"] ?? "587");
             sc.EnableSsl = bool.Parse(System.Configuration.ConfigurationManager.AppSettings["PaySlipSmtpEnableSsl"] ?? "true");
             
-            System.Net.Mail.MailMessage newMsg = new System.Net.Mail.MailMessage();
+            using System.Net.Mail.MailMessage newMsg = new System.Net.Mail.MailMessage();
 
             SolreraResult res = new SolreraResult();
             #region
-            SoldeVex.ZentaRa.Product.Core.DataComponent.ZentaRaEntities ent = new SoldeVex.ZentaRa.Product.Core.DataComponent.ZentaRaEntities();
+            using SoldeVex.ZentaRa.Product.Core.DataComponent.ZentaRaEntities ent = new SoldeVex.ZentaRa.Product.Core.DataComponent.ZentaRaEntities();
             string now8 = Converter.DatetimeToDateStrDB8(DateTime.Today);
             // Period dates are compared as yyyyMMdd strings, so monthParam must be two digits.
             // With yearParam "2024" and monthParam "03" this is "20240301", and the ordinal
@@ -43,12 +42,11 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             string monthName = "";
             monthName = oDatePSlip.ToString("MMMM");
            
-            // ToString on the result of FirstOrDefault throws when no master record covers the
-            // first of the month, so an employee must have a name row valid on that date.
-            string empName = ent.hr_md_emp_md0001.Where(x => x.landscape == _landscape && x.emp_id == empid && string.Compare(x.start_date, datePSlip) <= 0 && string.Compare(x.end_date, datePSlip) >= 0).Select(x => x.full_name).FirstOrDefault().ToString();
-            // This also throws when branchCode has no description, unlike the organization,
-            // position and grade lookups below, which fall back to an empty string.
-            string branch = ent.base_cust_ref_emp_area.Where(x => x.landscape == _landscape && x.emp_area == branchCode).Select(x => x.description).FirstOrDefault().ToString();
+            // With no master record covering the first of the month, or no description of
+            // branchCode, the name or branch stays null and is placed into the header as empty
+            // text by Replace.
+            string empName = ent.hr_md_emp_md0001.Where(x => x.landscape == _landscape && x.emp_id == empid && string.Compare(x.start_date, datePSlip) <= 0 && string.Compare(x.end_date, datePSlip) >= 0).Select(x => x.full_name).FirstOrDefault();
+            string branch = ent.base_cust_ref_emp_area.Where(x => x.landscape == _landscape && x.emp_area == branchCode).Select(x => x.description).FirstOrDefault();
             // The organization unit and position are read as of today (now8), not as of the
             // payslip period. A past payslip therefore shows the current descriptions.
             var iorgUnit = ent.hr_md_orm_object.Where(x => x.landscape == _landscape && x.@class == "O" && string.Compare(x.start_date, now8) <= 0 && string.Compare(x.end_date, now8) >= 0 && x.@object == orgCode).Select(x => x.description).FirstOrDefault();
@@ -161,7 +159,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             headerHtml = headerHtml.Replace("@marStatus", marStatus);
             headerHtml = headerHtml.Replace("@grade", grade);
 
-            string headerIncomeTable = "<table width=\"600\" border =\"0\">@Income<table>";
+            string headerIncomeTable = "<table width=\"600\" border =\"0\">@Income</table>";
 
             string bodyIncomeTable = "";
             decimal totalIN_wt = Convert.ToDecimal("0.0");
@@ -218,10 +216,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             totalRow_wt = Math.Round(totalIN_wt, 2);
             bodyIncomeTable = bodyIncomeTable + "<tr><td width=\"60%\"><strong> Total Pemasukan</strong></td><td align=\"right\"> <strong>"
                 + string.Format("{0:0,0}", totalIN_wt) + "</strong></td></tr>";
-            // Note that the closing tag is "<table>", not "</table>".
             headerIncomeTable = headerIncomeTable.Replace("@Income", bodyIncomeTable);
 
-            string headerDeducTable = "<table width=\"600\" border =\"0\">@Deduc<table>";
+            string headerDeducTable = "<table width=\"600\" border =\"0\">@Deduc</table>";
             string bodyDeducTable = "";
             decimal totalDeduc_wt = Convert.ToDecimal("0.00");
             foreach (var item in qq)
@@ -269,7 +266,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             incomeGross = totalIN_wt - totalDeduc_wt;
             totalRow_wt = Math.Round(incomeGross, 2);
             var payslips = "<table width=\"600\" border =\"0\"> <tr><td colspan=\"2\">" + headerIncomeTable + "</td></tr> <tr><td colspan=\"2\">" + headerDeducTable + "</td></tr> "
-                                                   + "<tr><td><tr><td width=\"60%\"><strong> Yang di Terima</strong> </td><td align=\"right\" ><strong>"
+                                                   + "<tr><td width=\"60%\"><strong> Yang di Terima</strong> </td><td align=\"right\" ><strong>"
                                                    + string.Format("{0:0,0}", incomeGross) + "</strong></td></tr></table>";
             #endregion
             string body = "";
@@ -291,8 +288,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             try
             {
                 // By default the port 587 client with EnableSsl uses STARTTLS; it authenticates as emailFrom.
-                // The client and message are not disposed.
+                // The client and message are disposed when the method returns.
                 sc.Send(newMsg);
+                res.success = true;
             }
             catch (System.Exception exc)
             {
@@ -302,6 +300,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 res.message.text = exc.InnerException == null ? exc.Message : exc.InnerException.InnerException == null ? exc.InnerException.Message : exc.InnerException.InnerException.Message;
                 res.success = false;
             }
+            return res;
         }
         
     }

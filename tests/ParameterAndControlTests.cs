@@ -216,13 +216,17 @@ namespace PayrollTests
             Assert.Equal(new object[] { "S", "202604", "approver" }, new[] { "status", "period", "user_change" }.Select(n => Field(r.data, n)));
         }
 
-        // Closing "202603" checks the runs of 202602: corrections pending, a failed run (of any
-        // employee in the landscape), or fewer successful runs than eligible employees refuse it.
+        // Closing "202603" checks the runs of 202602 of the pay group's employees 1 and 2:
+        // corrections pending, a failed run, or fewer successful runs than eligible employees
+        // refuse it. Employee 3, not of the pay group, waits for a correction, and a
+        // third run is his: neither counts.
         [Theory]
         [InlineData("1", "SS")]
-        [InlineData("0", "SSE")]
+        [InlineData("0", "SE")]
         [InlineData("0", "S")]
         [InlineData("0", "SS")]
+        [InlineData("0", "SSE")]
+        [InlineData("0", "SSS")]
         public void ClosingThePayrollNeedsNoCorrectionsAndASuccessfulRunPerEmployee(string correction, string runs)
         {
             var py = new HR_PY();
@@ -231,10 +235,11 @@ namespace PayrollTests
             Add(ent =>
             {
                 foreach (var md in ent.hr_md_emp_md0015) md.correction_status = correction;
+                ent.hr_md_emp_md0015.AddObject(new hr_md_emp_md0015 { landscape = "100", emp_id = "00000003", start_date = "20260101", end_date = "99991231", pk_status = "Y", correction_status = "1", payment_up_to = "" });
                 for (int i = 0; i < runs.Length; i++)
                     ent.hr_tr0302.AddObject(new hr_tr0302 { landscape = "100", employee_id = "0000000" + (i + 1), run_period_year = "2026", run_period_month = "02", run_status = runs[i].ToString() });
             });
-            bool closes = correction == "0" && runs == "SS";
+            bool closes = correction == "0" && runs.StartsWith("SS");
             py.UpdatePayrollControl("PG01", "F", "202603", ref r);
             Assert.Equal(closes, r.success);
             if (!closes)
@@ -245,7 +250,7 @@ namespace PayrollTests
             py.GetPayrollControl("PG01", ref r);
             Assert.Equal(closes ? "F" : "O", Field(r.data, "status"));
             using (var ent = new ZentaRaEntities())
-                Assert.All(ent.hr_md_emp_md0015.ToList(), md => Assert.Equal(closes ? "202602" : "", md.payment_up_to));
+                Assert.All(ent.hr_md_emp_md0015.Where(x => x.emp_id != "00000003").ToList(), md => Assert.Equal(closes ? "202602" : "", md.payment_up_to));
         }
 
         [Fact]
@@ -253,7 +258,7 @@ namespace PayrollTests
         {
             Add(ent =>
             {
-                foreach (var g in new[] { "1", "2", "3", "5", "6" }) ent.base_cust_ref_pay_grade.AddObject(new base_cust_ref_pay_grade { landscape = "100", pay_grade = g });
+                foreach (var g in new[] { "1", "2", "03", "5", "12" }) ent.base_cust_ref_pay_grade.AddObject(new base_cust_ref_pay_grade { landscape = "100", pay_grade = g });
                 ent.hr_cu0304_summary.AddObject(new hr_cu0304_summary { landscape = "100", start_date = "20260101", end_date = "99991231", pay_type = "*", pay_area = "*", pay_class = "*", pay_grade_from = "*", pay_grade_to = "2", wage_type = "1000", currency = "", amount = 100 });
                 ent.hr_cu0304_summary.AddObject(new hr_cu0304_summary { landscape = "100", start_date = "20260101", end_date = "99991231", pay_type = "*", pay_area = "*", pay_class = "*", pay_grade_from = "3", pay_grade_to = "*", wage_type = "1000", currency = "USD", amount = 300 });
             });
@@ -263,7 +268,8 @@ namespace PayrollTests
             using (var ent = new ZentaRaEntities())
             {
                 var rows = ent.hr_cu0304.OrderBy(x => x.pay_grade).ToList();
-                Assert.Equal(new[] { "1/IDR/100", "2/IDR/100", "3/USD/300", "5/USD/300", "6/USD/300" }, rows.Select(x => x.pay_grade + "/" + x.currency + "/" + decimal.ToInt32(x.amount)));
+                // Grades are numbers: "03" is 3 and "12" the highest.
+                Assert.Equal(new[] { "03/USD/300", "1/IDR/100", "12/USD/300", "2/IDR/100", "5/USD/300" }, rows.Select(x => x.pay_grade + "/" + x.currency + "/" + decimal.ToInt32(x.amount)));
                 Assert.All(rows, x => Assert.Equal("tester", x.created_by));
             }
         }

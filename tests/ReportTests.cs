@@ -103,10 +103,10 @@ namespace PayrollTests
                 }
                 ent.SaveChanges();
             }
+            var py = new HR_PY();
             using (var smtp = SimpleSmtpServer.Start(12525))
             {
-                var py = new HR_PY();
-                py.SendPaySlipMail("00000001", "ani@example.com", "03", "2026", "payroll@example.com", "secret", "JKT", "", "3", "");
+                Assert.True(py.SendPaySlipMail("00000001", "ani@example.com", "03", "2026", "payroll@example.com", "secret", "JKT", "", "3", "").success);
                 var mail = smtp.ReceivedEmail.Single();
                 Assert.Equal("Pay Slip Periode March  2026", mail.Subject);
                 Assert.Equal("ani@example.com", mail.ToAddresses.Single().Address);
@@ -115,7 +115,16 @@ namespace PayrollTests
                     "Social Security (Employee)</td> <td align=\"right\">120,000", "Yang di Terima</strong> </td><td align=\"right\" ><strong>11,380,000" })
                     Assert.Contains(row, body);
                 Assert.Throws<FormatException>(() => py.SendPaySlipMail("00000001", "ani at example.com", "03", "2026", "payroll@example.com", "secret", "JKT", "", "3", ""));
+                // A month before her hiring, of a branch without description: sent without name and branch.
+                Assert.True(py.SendPaySlipMail("00000001", "ani@example.com", "12", "2025", "payroll@example.com", "secret", "BDG", "", "3", "").success);
+                string december = smtp.ReceivedEmail.Single(x => x.Subject.Contains("December")).MessageParts[0].BodyData;
+                Assert.DoesNotContain("Ani Wijaya", december);
+                Assert.DoesNotContain("Jakarta", december);
             }
+            // No mail server: the failure is returned.
+            var failed = py.SendPaySlipMail("00000001", "ani@example.com", "03", "2026", "payroll@example.com", "secret", "JKT", "", "3", "");
+            Assert.False(failed.success);
+            Assert.Equal("E", failed.message.type);
         }
     }
 }

@@ -66,9 +66,11 @@ namespace PayrollTests
             Assert.Equal(new[] { "1 02-2026 E No basic pay", "2 01-2026 S ", "3 12-2025 S " }, rows);
         }
 
-        // The log of employee 1's run of March 2026, compressed as PayrollExecution stores it.
+        // The log of employee 1's run of March 2026, compressed as PayrollExecution stores it,
+        // stored after another landscape's run of the same employee id.
         static byte[] StoreLog()
         {
+            Save(ent => ent.hr_tr0302.AddObject(new hr_tr0302 { landscape = "200", employee_id = E1, run_period_year = "2026", run_period_month = "03", run_status = "S", log_xml_file = new byte[] { 1 } }));
             var log = new HR_PY.PayrollLog { text = "00000001 - Ani Wijaya", emp_id = E1, children = new List<HR_PY.PayrollLog> {
                 new HR_PY.PayrollLog { text = "Pay Period 202603", wtData = new List<HR_PY.WageType> { new HR_PY.WageType { Code = "1000", Number = 1, Rate = 10000000, Amount = 10000000 } } } } };
             byte[] data = ReflectionUtil.Instance.SaveObjectListToXMLFileBinary(new XmlSerializer(typeof(HR_PY.PayrollLog), new[] { typeof(HR_PY.WageType) }), log);
@@ -98,17 +100,20 @@ namespace PayrollTests
         }
 
         [Fact]
-        public void RunPeriodMaximaAreTakenPerField()
+        public void RunPeriodMaximaAreThoseOfTheLatestRun()
         {
             Save(ent =>
             {
                 ent.hr_tr0301_new.AddObject(Res(E1, "202511", "202511", "1000"));
                 ent.hr_tr0301_new.AddObject(Res(E1, "202602", "202602", "1000"));
                 ent.hr_tr0301_new.AddObject(Res(E2, "202712", "202712", "1000"));
+                ent.hr_tr0301_new.AddObject(Res(E1, "202712", "202712", "1000", land: "200"));
             });
             var py = new HR_PY();
-            Assert.Equal("11", py.GetRunPeriodMonthMAX(E1));
+            Assert.Equal("02", py.GetRunPeriodMonthMAX(E1));
             Assert.Equal("2026", py.GetRunPeriodYearMAX(E1));
+            Assert.Equal("", py.GetRunPeriodMonthMAX("00000009"));
+            Assert.Equal("", py.GetRunPeriodYearMAX("00000009"));
         }
 
         [Fact]
