@@ -33,32 +33,32 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 {
     public partial class HR_PY
     {
-        string gf, gg, gk, gl;
-        HttpSessionState gh;
-        bool gi, gj;
+        string landscapeValue, userIdValue, forceRetroMonthValue, forceRetroYearValue;
+        HttpSessionState sessionValue;
+        bool sessionAuthenticatedValue, forceRetroValue;
 
         public string _landscape
         {
-            get { return gf; }
-            set { gf = value; }
+            get { return landscapeValue; }
+            set { landscapeValue = value; }
         }
 
         public string _userId
         {
-            get { return gg; }
-            set { gg = value; }
+            get { return userIdValue; }
+            set { userIdValue = value; }
         }
 
         public HttpSessionState _session
         {
-            get { return gh; }
-            set { gh = value; }
+            get { return sessionValue; }
+            set { sessionValue = value; }
         }
 
         public bool _sessionAuthenticated
         {
-            get { return gi; }
-            set { gi = value; }
+            get { return sessionAuthenticatedValue; }
+            set { sessionAuthenticatedValue = value; }
         }
 
         /// <summary>
@@ -75,20 +75,20 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         /// </summary>
         public bool _forceRetro
         {
-            get { return gj; }
-            set { gj = value; }
+            get { return forceRetroValue; }
+            set { forceRetroValue = value; }
         }
 
         public string _forceRetroMonth
         {
-            get { return gk; }
-            set { gk = value; }
+            get { return forceRetroMonthValue; }
+            set { forceRetroMonthValue = value; }
         }
 
         public string _forceRetroYear
         {
-            get { return gl; }
-            set { gl = value; }
+            get { return forceRetroYearValue; }
+            set { forceRetroYearValue = value; }
         }
 
         /// <summary>
