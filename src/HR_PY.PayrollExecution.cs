@@ -203,7 +203,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 }
                 this.empType = eFWriteEntities.base_cust_ref_emp_type.Where(x => x.landscape == _landscape).ToList();
                 movementReason = eFWriteEntities.base_cust_ref_mov_reason.Where(x => x.landscape == _landscape).ToList();
-                var d = DateTime.Now;
+                var initStart = DateTime.Now;
                 try
                 {
                     // Employee master rows are kept when their validity overlaps the run window:
@@ -274,14 +274,14 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
                     // prepare session data of the running year
                     var runYear = EscapeSqlLiteral(periodRunAkhir.Substring(0, 4));
-                    var msg1 = string.Empty;
+                    var msg = string.Empty;
                     var parameters = new DBParameter[0];
                     var outParameters = new DBParameter[0];
                     // This copies the current year's cumulative and monthly payroll rows into
                     // session temp tables. The drop statement after the loop expects these tables
                     // to exist.
                     var spcreate = string.Format("SELECT * into #view_hr_tr0301_cum_new FROM [dbo].[hr_tr0301_cum_new]  WITH (NOLOCK) WHERE  landscape = '{1}' and run_period_year ='{0}' SELECT * into #view_hr_tr0301_new FROM [dbo].[hr_tr0301_new]  WITH (NOLOCK) WHERE  landscape = '{1}' and run_period_year ='{0}'", runYear, EscapeSqlLiteral(_landscape));
-                    var dResult = (List<Dictionary<string, object>>)DbUtil.Instance.database.ExecuteToDictionary(parameters, out outParameters, spcreate, out msg1);
+                    DbUtil.Instance.database.ExecuteToDictionary(parameters, out outParameters, spcreate, out msg);
 
                     emplist.Clear();
                     wtdata.Clear();
@@ -302,13 +302,12 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 }
 
                 // calc time of execution get init data
-                TimeSpan timeExec = DateTime.Now.Subtract(d);
+                TimeSpan timeExec = DateTime.Now.Subtract(initStart);
                 Log.InfoFormat("Time Execution in get init data user list : {0}", timeExec.TotalSeconds);
                 var empIDList = new List<string>();
-                var qUserCount1 = qUser.Count;
                 // An empty queue stops the run before any counters, caches or logs are touched.
                 // The execution record saved earlier is left with empty success and error lists.
-                if (qUserCount1 == 0)
+                if (qUser.Count == 0)
                 {
                     result.success = false;
                     result.message.type = "E";
@@ -320,9 +319,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 empIDList.AddRange(qUser.OrderBy<PayrollDataUser, string>(x => x.EmpID).Select<PayrollDataUser, string>(x => x.EmpID).ToList<string>());
                 PayrollDataCache.Instance.GetDataCacheFromDB(_landscape, period, empIDList, _payroll_period);
 
-                DateTime d3 = DateTime.Now;
-                TimeSpan timeExec2 = DateTime.Now.Subtract(d3);
-                Log.InfoFormat("Time Execution in get overhead data user list : {0}", timeExec2.TotalSeconds);
+                DateTime overheadStart = DateTime.Now;
+                TimeSpan overheadTime = DateTime.Now.Subtract(overheadStart);
+                Log.InfoFormat("Time Execution in get overhead data user list : {0}", overheadTime.TotalSeconds);
                 pyDate = eFWriteEntities.base_cust_ref_payroll_group.Where(x => x.landscape == _landscape && x.payroll_group == payGroup).Select(x => x.payroll_date).FirstOrDefault();
 
                 if (eFWriteEntities.Connection.State == ConnectionState.Open) eFWriteEntities.Connection.Close();
@@ -360,7 +359,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         break;
                     }
 
-                    DateTime d69 = DateTime.Now;
+                    DateTime employeeStart = DateTime.Now;
 
 
                     // for counter
@@ -443,7 +442,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
   
                     // for saving data log to xml
-                    var d11 = DateTime.Now;
+                    var logSaveStart = DateTime.Now;
 
                     byte[] PersonalLogX = null;
                     // The employee object takes the log children before they are cleared below, so
@@ -505,9 +504,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         Log.Error(z.Message, z);
                     }
 
-                    TimeSpan timeExec11 = DateTime.Now.Subtract(d11);
+                    TimeSpan logSaveTime = DateTime.Now.Subtract(logSaveStart);
                     Log.InfoFormat("----Time Execution Save Data Log to XML Result for Emp ID {0} : {1} sec(s)",
-                        iUser.EmpID, timeExec11.TotalSeconds);
+                        iUser.EmpID, logSaveTime.TotalSeconds);
 
                     //clear PersonalLog to save memory
                     PersonalLog.children = new List<PayrollLog>();
@@ -537,14 +536,14 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         oResult.run_message = message;
                     }
 
-                    var d14 = DateTime.Now;
+                    var statusSaveStart = DateTime.Now;
 
                     // execute
                     if (!simulate)
                     {
                         if (dbWrite.Connection.State == ConnectionState.Closed || dbWrite.Connection.State == ConnectionState.Broken)
                             dbWrite.Connection.Open();
-                        var dBTransaction1 = dbWrite.Connection.BeginTransaction(IsolationLevel.ReadCommitted);
+                        var statusTransaction = dbWrite.Connection.BeginTransaction(IsolationLevel.ReadCommitted);
                         try
                         {
                             try
@@ -588,7 +587,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                                 EFCmd.ExecuteNonQuery();
 
 
-                                dBTransaction1.Commit();
+                                statusTransaction.Commit();
 
                                 EFCmd.Dispose();
                                 EFCmd = null;
@@ -599,7 +598,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                                 Log.Error(z.Message, z);
                                 try
                                 {
-                                    dBTransaction1.Rollback();
+                                    statusTransaction.Rollback();
                                 }
                                 catch (Exception zz)
                                 {
@@ -608,7 +607,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                             }
                             finally
                             {
-                                dBTransaction1.Dispose();
+                                statusTransaction.Dispose();
 
                                 dbWrite.ExecuteSQL("DBCC FREEPROCCACHE;");
                                 dbWrite.ExecuteSQL("DBCC DROPCLEANBUFFERS;");
@@ -617,9 +616,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                         }
                         finally
                         {
-                            if (dBTransaction1 != null)
+                            if (statusTransaction != null)
                             {
-                                dBTransaction1.Dispose();
+                                statusTransaction.Dispose();
                             }
                         }
 
@@ -631,22 +630,22 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
 
 
-                    var elapsedMsInsert = DateTime.Now.Subtract(d14).TotalSeconds;
+                    var statusSaveTime = DateTime.Now.Subtract(statusSaveStart).TotalSeconds;
                     if (Log.IsDebugEnabled)
-                        Log.DebugFormat("3. Time Execution Save Individual Payroll Log General for Emp ID : {0}", elapsedMsInsert);
-                    Log.InfoFormat("3. Time Execution Save Individual Payroll Log General for Emp ID : {0}", elapsedMsInsert);
+                        Log.DebugFormat("3. Time Execution Save Individual Payroll Log General for Emp ID : {0}", statusSaveTime);
+                    Log.InfoFormat("3. Time Execution Save Individual Payroll Log General for Emp ID : {0}", statusSaveTime);
 
 
                     // calc time of execution running payroll
-                    var timeExec2 = DateTime.Now.Subtract(d69).TotalSeconds;
-                    Log.InfoFormat("Time Execution Running Payroll total for Emp ID {0} ({1} of {2}) : {3} sec(s)", iUser.EmpID, counterRunning, totalRunning, timeExec2);
+                    var employeeTime = DateTime.Now.Subtract(employeeStart).TotalSeconds;
+                    Log.InfoFormat("Time Execution Running Payroll total for Emp ID {0} ({1} of {2}) : {3} sec(s)", iUser.EmpID, counterRunning, totalRunning, employeeTime);
 
                     // time spent
-                    var elapsedMs2 = DateTime.Now.Subtract(GenTime).TotalSeconds;
-                    Log.InfoFormat("Time Spent Already for Execution Running Payroll : {0} sec(s) ({1} minute(s))", elapsedMs2, Math.Round((elapsedMs2 / 60), 2));
+                    var elapsedSeconds = DateTime.Now.Subtract(GenTime).TotalSeconds;
+                    Log.InfoFormat("Time Spent Already for Execution Running Payroll : {0} sec(s) ({1} minute(s))", elapsedSeconds, Math.Round((elapsedSeconds / 60), 2));
                     // time spent
-                    PayrollDataCache.TimeSpent = string.Format(" {0} sec(s) ({1} minute(s)) ", Math.Round(elapsedMs2, 2),
-                        Math.Round((elapsedMs2 / 60), 2));
+                    PayrollDataCache.TimeSpent = string.Format(" {0} sec(s) ({1} minute(s)) ", Math.Round(elapsedSeconds, 2),
+                        Math.Round((elapsedSeconds / 60), 2));
                     // Headings and the execution record are refreshed after every employee, so a
                     // saved snapshot reflects progress if the run stops midway.
                     LogSuccess.text = string.Format("Success Data ( {0} / {1} )", counterSuccess, totalRunning);
@@ -682,20 +681,20 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
 
                 //close session database
-                var msg1 = string.Empty;
-                var parameters3 = new DBParameter[0];
-                var outParameters3 = new DBParameter[0];
+                var msg = string.Empty;
+                var parameters = new DBParameter[0];
+                var outParameters = new DBParameter[0];
                 // This drops the session temp tables created before the loop.
-                var spdrop1 = string.Format(@"drop table #view_hr_tr0301_cum_new drop table #view_hr_tr0301_new");
-                var dResult1 = (List<Dictionary<string, object>>)DbUtil.Instance.database.ExecuteToDictionary(
-                    parameters3,
-                    out outParameters3,
-                    spdrop1,
-                    out msg1
+                var spdrop = @"drop table #view_hr_tr0301_cum_new drop table #view_hr_tr0301_new";
+                DbUtil.Instance.database.ExecuteToDictionary(
+                    parameters,
+                    out outParameters,
+                    spdrop,
+                    out msg
                    );
 
 
-                if (dbWrite.Connection.State == System.Data.ConnectionState.Open) dbWrite.Connection.Close();
+                if (dbWrite.Connection.State == ConnectionState.Open) dbWrite.Connection.Close();
 
                 dbWrite.Dispose();
 
@@ -732,9 +731,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // the loop never filled it.
             PayrollDataCache.Instance.ClearCache();
 
-            var timeSpent2 = DateTime.Now.Subtract(GenTime).TotalSeconds;
-            PayrollDataCache.TimeSpent = string.Format(" {0} sec(s) ({1} minute(s)) ", Math.Round(timeSpent2, 2),
-                Math.Round((timeSpent2 / 60), 2));
+            var totalTimeSpent = DateTime.Now.Subtract(GenTime).TotalSeconds;
+            PayrollDataCache.TimeSpent = string.Format(" {0} sec(s) ({1} minute(s)) ", Math.Round(totalTimeSpent, 2),
+                Math.Round((totalTimeSpent / 60), 2));
 
         }
 
