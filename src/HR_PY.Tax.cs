@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
+using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 
 namespace SoldeVex.ZentaRa.Product.HR.PY {
     
@@ -16,17 +17,17 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
         /// locals. When wtUntilMonthTax is true the chain stops after month tax (MT). When it is
         /// false it goes on to net income, other deductions and take-home pay.
         /// </summary>
-        private System.Collections.Generic.List<SoldeVex.ZentaRa.Product.HR.PY.HR_PY.WageType> HitungPajak(SoldeVex.ZentaRa.Product.Core.DataComponent.ZentaRaEntities ent, SoldeVex.ZentaRa.Product.HR.PY.HR_PY.PayrollDataUser payUser, string periodPay, string periodRun, bool wtUntilMonthTax, System.Collections.Generic.List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0002> empAssignment, System.Collections.Generic.List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0003> payBasic, System.Collections.Generic.List<SoldeVex.ZentaRa.Product.HR.PY.HR_PY.WageType> inputWT, System.Collections.Generic.List<SoldeVex.ZentaRa.Product.HR.PY.HR_PY.WageType> taxSubsidyWT, ref SoldeVex.ZentaRa.Product.HR.PY.HR_PY.PayrollLog log, bool isLog) {
-            System.DateTime startTime = System.DateTime.Now;
+        private List<WageType> HitungPajak(ZentaRaEntities ent, PayrollDataUser payUser, string periodPay, string periodRun, bool wtUntilMonthTax, List<hr_md_emp_md0002> empAssignment, List<hr_md_emp_md0003> payBasic, List<WageType> inputWT, List<WageType> taxSubsidyWT, ref PayrollLog log, bool isLog) {
+            DateTime startTime = DateTime.Now;
             // periodPay and periodRun are year-month strings. "01" is appended to make a yyyyMMdd
             // date. Example: "202403" gives a start of 20240301 and an end of 20240331.
-            System.DateTime periodPayStart = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DateStrDB8ToDatetime(string.Concat(periodPay, "01"));
-            System.DateTime periodPayEnd = periodPayStart.AddMonths(1).AddDays(-1);
-            string stStartPeriodPay = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(periodPayStart);
-            string stEndPeriodPay = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(periodPayEnd);
-            System.DateTime periodRunStart = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DateStrDB8ToDatetime(string.Concat(periodRun, "01"));
-            string stStartPeriodRun = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(periodRunStart);
-            System.Collections.Generic.List<WageType> wtList = new System.Collections.Generic.List<SoldeVex.ZentaRa.Product.HR.PY.HR_PY.WageType>();
+            DateTime periodPayStart = Converter.DateStrDB8ToDatetime(string.Concat(periodPay, "01"));
+            DateTime periodPayEnd = periodPayStart.AddMonths(1).AddDays(-1);
+            string stStartPeriodPay = Converter.DatetimeToDateStrDB8(periodPayStart);
+            string stEndPeriodPay = Converter.DatetimeToDateStrDB8(periodPayEnd);
+            DateTime periodRunStart = Converter.DateStrDB8ToDatetime(string.Concat(periodRun, "01"));
+            string stStartPeriodRun = Converter.DatetimeToDateStrDB8(periodRunStart);
+            List<WageType> wtList = new List<WageType>();
             // A new list, so additions and removals do not change inputWT. The WageType objects
             // inside are still the same ones.
             wtList.AddRange(inputWT);
@@ -70,7 +71,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             // net ("N") income items are kept. Code and description come from the subsidy entry;
             // Number, Rate, Amount and Configuration come from the matched list item. An item that
             // matches several subsidy entries yields one copy per match.
-            System.Collections.Generic.List<WageType> ctSNTX = taxSubsidyWT.AsParallel().SelectMany(x => wtList, (x, y) => new { x, y }).Where(a => ((((a.x.Code == a.y.Code) 
+            List<WageType> ctSNTX = taxSubsidyWT.AsParallel().SelectMany(x => wtList, (x, y) => new { x, y }).Where(a => ((((a.x.Code == a.y.Code) 
                         && (a.x.Configuration.type == "N")) 
                         && (a.x.Configuration.regular == "Y")) 
                         && (a.x.Configuration.wage_group == "I"))).Select(a => new WageType() {
@@ -487,7 +488,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             }
             decimal sumTotPrevRegIncome = 0;
             string PP0101 = (periodPay + "01");
-            string monthBeforeAwalPeriodPay = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DateStrDB8ToDatetime(PP0101).AddMonths(-1)).Substring(4, 2);
+            string monthBeforeAwalPeriodPay = Converter.DatetimeToDateStrDB8(Converter.DateStrDB8ToDatetime(PP0101).AddMonths(-1)).Substring(4, 2);
             // Cumulative amounts within the tax year, up to this pay month. These are compared as
             // yyyyMMdd strings. Because the stored cumulative also covers the time before the
             // tax-year start, APRI, read from the same code, is subtracted so that PRI holds only
@@ -610,25 +611,25 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             // 500,000 per elapsed month, less what earlier months of this tax year already
             // deducted. Example: RGI 12,000,000 gives 600,000. With 3 months elapsed and 1,000,000
             // already taken, the cap is 1,500,000 - 1,000,000 = 500,000, so 500,000 is used.
-            decimal biayaJabRegularIncome = (((decimal)(0.05) 
+            decimal biayaJabRegularIncome = ((0.05m 
                         * sumRegGrossInWT));
-            decimal sumFCP_ThnIni = (((decimal)(500000) * iRemainingPeriod) 
+            decimal sumFCP_ThnIni = ((500000m * iRemainingPeriod) 
                         - sumFCR_PriThn);
             // A negative remaining cap is clamped to 0, so a month can never add back job cost
             // that was already deducted.
             if ((sumFCP_ThnIni < 0)) sumFCP_ThnIni = 0;
             biayaJabRegularIncome = ((biayaJabRegularIncome > sumFCP_ThnIni) ? sumFCP_ThnIni : biayaJabRegularIncome);
-            biayaJabRegularIncome = System.Math.Round(biayaJabRegularIncome, 0);
+            biayaJabRegularIncome = Math.Round(biayaJabRegularIncome, 0);
             // In the last month of the tax period the deduction is recomputed over the whole year:
             // 5% of this month plus earlier months, capped at 500,000 × iLastPeriodTax (6,000,000
             // for 12 months). When the yearly figure is higher than what was taken so far plus
             // this month, this month absorbs the difference. Monthly rounding and cap effects
             // therefore even out by year end.
             if ((iRemainingPeriod == iLastPeriodTax)) {
-                decimal FCPK = (((decimal)(0.05) 
+                decimal FCPK = ((0.05m 
                             * (sumRegGrossInWT + sumRGI_PriThn)));
-                FCPK = ((FCPK > (decimal)((500000 * iLastPeriodTax))) ? ((decimal)((500000 * iLastPeriodTax))) : FCPK);
-                FCPK = System.Math.Round(FCPK, 0);
+                FCPK = ((FCPK > 500000m * iLastPeriodTax) ? (500000m * iLastPeriodTax) : FCPK);
+                FCPK = Math.Round(FCPK, 0);
                 if ((FCPK > (sumFCR_PriThn + biayaJabRegularIncome))) {
                     biayaJabRegularIncome = (FCPK - sumFCR_PriThn);
                 }
@@ -665,21 +666,21 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             }
             // Same capped 5% rule, applied to regular plus irregular income. The monthly cap is
             // shared by both, so earlier regular and irregular deductions are both subtracted.
-            decimal biayaJabTotalIncome = (((decimal)(0.05) 
+            decimal biayaJabTotalIncome = ((0.05m 
                         * (sumRegGrossInWT + sumIrregGrossInWT)));
-            sumFCP_ThnIni = ((((decimal)(500000) * iRemainingPeriod) 
+            sumFCP_ThnIni = (((500000m * iRemainingPeriod) 
                         - sumFCR_PriThn) 
                         - sumFCI_PriThn);
             if ((sumFCP_ThnIni < 0)) sumFCP_ThnIni = 0;
             biayaJabTotalIncome = ((biayaJabTotalIncome > sumFCP_ThnIni) ? sumFCP_ThnIni : biayaJabTotalIncome);
-            biayaJabTotalIncome = System.Math.Round(biayaJabTotalIncome, 0);
+            biayaJabTotalIncome = Math.Round(biayaJabTotalIncome, 0);
             // Year-end true-up for the combined deduction, over all regular and irregular gross
             // income of the year, with the same yearly cap of 500,000 per period.
             if ((iRemainingPeriod == iLastPeriodTax)) {
-                decimal FCPK = (((decimal)(0.05) 
+                decimal FCPK = ((0.05m 
                             * (sumRegGrossInWT + (sumRGI_PriThn + (sumIrregGrossInWT + sumIGI_PriThn)))));
-                FCPK = ((FCPK > (decimal)((500000 * iLastPeriodTax))) ? ((decimal)((500000 * iLastPeriodTax))) : FCPK);
-                FCPK = System.Math.Round(FCPK, 0);
+                FCPK = ((FCPK > 500000m * iLastPeriodTax) ? (500000m * iLastPeriodTax) : FCPK);
+                FCPK = Math.Round(FCPK, 0);
                 if ((FCPK > (((sumFCR_PriThn + sumFCI_PriThn) 
                                 + biayaJabTotalIncome)))) {
                     biayaJabTotalIncome = ((FCPK - sumFCR_PriThn) 
@@ -824,7 +825,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             // The floor of 1 on iRemainingPeriod keeps the division from dividing by zero.
             decimal sumAnnualRegIncome = ((sumRegTaxInWT 
                         + sumTotPrevRegIncome) 
-                        * (decimal)(iLastPeriodTax) / (decimal)(iRemainingPeriod));
+                        * iLastPeriodTax / iRemainingPeriod);
             sumAnnualRegIncome = (sumAnnualRegIncome + sumTotPrevAwalTahunRegIncome);
             // Rounded down to whole units before the tax-free allowance is subtracted.
             sumAnnualRegIncome = SolreraRound(sumAnnualRegIncome, 0, "D");
@@ -992,8 +993,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             // validity range that overlaps the calendar year of periodRun. That test reads the
             // employee's rows of the whole cache, not only payBasic.
             decimal taxPercentFactor = decimal.Parse("1.20");
-            System.Collections.Generic.List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0003> payBasicCache = PayrollDataCache.Instance.hr_md_emp_md0003.AsParallel().Where(x => (x.emp_id == payUser.EmpID && x.payroll_flag == "0")).ToList();
-            foreach (SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0003 py in payBasicCache) {
+            List<hr_md_emp_md0003> payBasicCache = PayrollDataCache.Instance.hr_md_emp_md0003.AsParallel().Where(x => (x.emp_id == payUser.EmpID && x.payroll_flag == "0")).ToList();
+            foreach (hr_md_emp_md0003 py in payBasicCache) {
                 if (((Convert.ToInt32(py.start_date) <= Convert.ToInt32((periodRun.Substring(0, 4) + "1231"))) 
                             && (Convert.ToInt32(py.end_date) >= Convert.ToInt32((periodRun.Substring(0, 4) + "0101"))))) {
                     taxPercentFactor = decimal.Parse("1.00");
@@ -1015,7 +1016,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 // runs the variable no longer holds ATIT. wtATIT was built before the loop for
                 // that reason.
                 for (int i = 1; (i <= taxBracketConf.Count); i++) {
-                    SoldeVex.ZentaRa.Product.Core.DataComponent.hr_cu0301 tb = taxBracketConf.AsParallel().Where(x => ((x.rule == "N") 
+                    hr_cu0301 tb = taxBracketConf.AsParallel().Where(x => ((x.rule == "N") 
                                 && (Convert.ToInt32(x.iteration) == i))).FirstOrDefault();
                     if (((sumAnnualTaxIncomeTot <= (tb.bracket - bracketPrev)) 
                                 && (i <= taxBracketConf.Count))) {
@@ -1075,7 +1076,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
             if ((sumAnnualTaxIncomeReg > 0)) {
                 long bracketPrev = 0;
                 for (int i = 1; (i <= taxBracketConf.Count); i++) {
-                    SoldeVex.ZentaRa.Product.Core.DataComponent.hr_cu0301 tb = taxBracketConf.AsParallel().Where(x => ((x.rule == "N") 
+                    hr_cu0301 tb = taxBracketConf.AsParallel().Where(x => ((x.rule == "N") 
                                 && (Convert.ToInt32(x.iteration) == i))).FirstOrDefault();
                     if (((sumAnnualTaxIncomeReg <= (tb.bracket - bracketPrev)) 
                                 && (i <= taxBracketConf.Count))) {
@@ -1318,7 +1319,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 // First() throws InvalidOperationException when no active (pk_status "Y") status
                 // row of this employee overlaps the pay period. The rest of this branch therefore
                 // assumes such a row exists.
-                SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0015 empPayStatus = PayrollDataCache.Instance.hr_md_emp_md0015.Where(x => ((x.emp_id == payUser.EmpID) 
+                hr_md_emp_md0015 empPayStatus = PayrollDataCache.Instance.hr_md_emp_md0015.Where(x => ((x.emp_id == payUser.EmpID) 
                                 && ((x.pk_status == "Y") 
                                 && ((Convert.ToInt32(x.start_date) <= Convert.ToInt32(stEndPeriodPay)) 
                                 && (Convert.ToInt32(x.end_date) >= Convert.ToInt32(stStartPeriodPay)))))).First();
@@ -1346,7 +1347,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 // overlaps the pay period. If none overlaps, the assignment valid on the day after
                 // the period ends is used instead. If neither exists the status stays empty, and
                 // the employee is then treated as not terminated.
-                List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0002> empAssignmentList = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.emp_id == payUser.EmpID) 
+                List<hr_md_emp_md0002> empAssignmentList = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.emp_id == payUser.EmpID) 
                                 && ((Convert.ToInt32(x.start_date) <= Convert.ToInt32(stEndPeriodPay)) 
                                 && (Convert.ToInt32(x.end_date) >= Convert.ToInt32(stStartPeriodPay)))) 
                                 && (x.pk_status == "Y"))).OrderBy(x => x.start_date).ThenBy(x => x.end_date).ToList();
@@ -1355,8 +1356,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                     employeeStatusNow = empAssignmentList.LastOrDefault().employee_status;
                 }
                 else {
-                    string stdtnextrunperiod = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DateStrDB8ToDatetime(stEndPeriodPay).AddDays(1));
-                    List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0002> empAssignmentListNext = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.emp_id == payUser.EmpID) 
+                    string stdtnextrunperiod = Converter.DatetimeToDateStrDB8(Converter.DateStrDB8ToDatetime(stEndPeriodPay).AddDays(1));
+                    List<hr_md_emp_md0002> empAssignmentListNext = PayrollDataCache.Instance.hr_md_emp_md0002.AsParallel().Where(x => (((x.emp_id == payUser.EmpID) 
                                     && ((Convert.ToInt32(x.start_date) <= Convert.ToInt32(stdtnextrunperiod)) 
                                     && (Convert.ToInt32(x.end_date) >= Convert.ToInt32(stdtnextrunperiod)))) 
                                     && (x.pk_status == "Y"))).OrderBy(x => x.start_date).ThenBy(x => x.end_date).ToList();
@@ -1370,20 +1371,20 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 if (((iTahunSetahunBulanIni < 12) 
                             && (employeeStatusNow != employee_status_code_termination))) {
                     hr_md_emp_md0003 payBasic_ = payBasic.LastOrDefault();
-                    SoldeVex.ZentaRa.Product.Core.DataComponent.base_cust_ref_tax_status taxCat = ent.base_cust_ref_tax_status.Where(x => (x.code == payBasic_.tax_status)).FirstOrDefault();
+                    base_cust_ref_tax_status taxCat = ent.base_cust_ref_tax_status.Where(x => (x.code == payBasic_.tax_status)).FirstOrDefault();
                     // The row with the highest bruto_min_amount covers the open top range. Gross
                     // above its minimum uses its rate directly. Any other gross falls into the row
                     // where min < gross <= max. Example: gross 10,000,000 at a 2% row gives
                     // 200,000. A gross that no row covers, such as 0, has no month tax.
-                    SoldeVex.ZentaRa.Product.Core.DataComponent.hr_cust_py_taxbracket2024 taxRate = ent.hr_cust_py_taxbracket2024.Where(x => (x.tax_category == taxCat.tax_category)).OrderByDescending(x => x.bruto_min_amount).FirstOrDefault();
+                    hr_cust_py_taxbracket2024 taxRate = ent.hr_cust_py_taxbracket2024.Where(x => (x.tax_category == taxCat.tax_category)).OrderByDescending(x => x.bruto_min_amount).FirstOrDefault();
                     decimal tarifMinimal = taxRate.bruto_min_amount;
                     decimal tax_percentage = taxRate.tax_percentage;
                     decimal tarifPersentase = 0;
-                    if ((sumTotGrossInWT > System.Convert.ToDecimal(tarifMinimal))) {
+                    if ((sumTotGrossInWT > Convert.ToDecimal(tarifMinimal))) {
                         tarifPersentase = tax_percentage;
                     }
                     else {
-                        SoldeVex.ZentaRa.Product.Core.DataComponent.hr_cust_py_taxbracket2024 taxRate2 = ent.hr_cust_py_taxbracket2024.Where(x => (((x.tax_category == taxCat.tax_category) 
+                        hr_cust_py_taxbracket2024 taxRate2 = ent.hr_cust_py_taxbracket2024.Where(x => (((x.tax_category == taxCat.tax_category) 
                                         && ((sumTotGrossInWT > x.bruto_min_amount) 
                                         && (sumTotGrossInWT <= x.bruto_max_amount))))).FirstOrDefault();
                         tarifPersentase = taxRate2 == null ? 0 : taxRate2.tax_percentage;
@@ -1588,7 +1589,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY {
                 }
             }
             // Elapsed wall-clock time for this employee, written at debug and info level.
-            double tt = System.DateTime.Now.Subtract(startTime).TotalSeconds;
+            double tt = DateTime.Now.Subtract(startTime).TotalSeconds;
             if (Log.IsDebugEnabled) Log.Debug(("Time Execution Hitung Pajak EmpID " 
                             + (payUser.EmpID 
                             + (", payperiod: " 
