@@ -145,7 +145,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         {
             // Landscape comes from the web session; when it is not set, the empty string is used
             // in the filter.
-            System.Web.SessionState.HttpSessionState state = SoldeVex.ZentaRa.Product.HR.WebComponent.WebState.WebState.SessionVars;
+            System.Web.SessionState.HttpSessionState state = WebComponent.WebState.WebState.SessionVars;
             string landscape = "";
             if (state["landscape"] != null) landscape = state["landscape"].ToString();
             using (Core.DataComponent.ZentaRaEntities db = new Core.DataComponent.ZentaRaEntities())

@@ -134,7 +134,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
         /// <param name="stDate">The employee's cutting off payroll starting</param>
         /// <param name="eDate">The employee's cutting off payroll ending</param>
         /// <param name="wtData">Wage Type record calculated from WT Master in this payroll</param>
-        public void BacaTarifWageTypeI2(string stDate, string eDate, List<SoldeVex.ZentaRa.Product.Core.DataComponent.hr_md_emp_md0003> payBasic, ref List<WageType> wtData, ref PayrollLog log)
+        public void BacaTarifWageTypeI2(string stDate, string eDate, List<hr_md_emp_md0003> payBasic, ref List<WageType> wtData, ref PayrollLog log)
         {
             List<WageType> wt = new List<WageType>();
             string logMsg;

@@ -44,7 +44,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             // Initialises payroll state and sets today's date as both start and end parameters
             // before reading the employee's data.
             InitPayroll();
-            var cd = SoldeVex.ZentaRa.Product.HR.WebComponent.Util.Converter.DatetimeToDateStrDB8(DateTime.Today);
+            var cd = Converter.DatetimeToDateStrDB8(DateTime.Today);
             SetParamsValue(cd, cd);
             var data = GetPayrollDataUser(emp_id);
             ArrayList ar = new ArrayList();
