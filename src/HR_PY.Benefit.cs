@@ -29,8 +29,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 			)
 		{
 			using var _DB = new ZentaRaEntities();
-			WageType wage = null;
-			wage = wageTypesConf.AsParallel().Where(x => x.code == WTTarget).Select(w => new WageType(w.GetCE())).FirstOrDefault();
+			WageType wage = wageTypesConf.AsParallel().Where(x => x.code == WTTarget).Select(w => new WageType(w.GetCE())).FirstOrDefault();
 			wage.Rate = BaseAmount;
 			// Only "Y" prorates; otherwise the BaseAmount passed in goes straight to the limits.
 			if (wage.Configuration.prorate1 == "Y")
@@ -67,31 +66,31 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
 					// The earliest assignment whose status counts for payroll marks where the
 					// prorated window ends.
-					var wrk = wt.OrderBy(a => a.x.start_date).Select(a => new { start_date = a.x.start_date, end_date = a.x.end_date }).FirstOrDefault();
+					var firstPayrollAssignment = wt.OrderBy(a => a.x.start_date).Select(a => new { start_date = a.x.start_date, end_date = a.x.end_date }).FirstOrDefault();
 
-					string wrk1 = startPeriod;
-					string wrk2 = endPeriod;
+					string assignmentStart = startPeriod;
+					string windowEnd = endPeriod;
 
-					string wrk3 = startPeriod;
-					string wrk4 = endPeriod;
+					string workStart = startPeriod;
+					string workEnd = endPeriod;
 
-					if (wrk != null)
+					if (firstPayrollAssignment != null)
 					{
-						wrk1 = wrk.start_date;
-						var start_Year = Converter.DateStrDB8ToDatetime(wrk.start_date);
+						assignmentStart = firstPayrollAssignment.start_date;
+						var assignmentStartDate = Converter.DateStrDB8ToDatetime(firstPayrollAssignment.start_date);
 						// The window stops the day before that assignment starts, e.g. a start of
 						// 20240315 gives an end of 20240314.
-						wrk2 = Converter.DatetimeToDateStrDB8(start_Year.AddDays(-1));
+						windowEnd = Converter.DatetimeToDateStrDB8(assignmentStartDate.AddDays(-1));
 					}
 
-					if (wrk3.CompareTo(startPeriod) < 0)
-						wrk3 = startPeriod;
-					// If no such assignment exists, wrk2 stays endPeriod and the whole period
+					if (workStart.CompareTo(startPeriod) < 0)
+						workStart = startPeriod;
+					// If no such assignment exists, windowEnd stays endPeriod and the whole period
 					// counts.
-					if (wrk4.CompareTo(wrk2) > 0)
-						wrk4 = wrk2;
+					if (workEnd.CompareTo(windowEnd) > 0)
+						workEnd = windowEnd;
 
-					int dayBase = GetWorkingDay(personalWorkShedule, wrk3, wrk4, wage.Configuration.prorate_type);
+					int dayBase = GetWorkingDay(personalWorkShedule, workStart, workEnd, wage.Configuration.prorate_type);
 					int dayBase_ = GetBaseProrate(personalWorkShedule, wage.Configuration.prorate_type, wage.Configuration.prorate_method, startPeriod, endPeriod);
 					BaseAmount = wage.Rate * dayBase / dayBase_;
 				}
