@@ -327,7 +327,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 PeriodYear = period.Substring(0, 4);
                 using (ZentaRaEntities erp = new ZentaRaEntities())
                 {
-                    DateTime start1 = DateTime.Now;
+                    DateTime loadStart = DateTime.Now;
                     this.base_cust_ref_emp_status.AddRange(erp.base_cust_ref_emp_status.Where(x =>
                             x.landscape == landscape
                     ).ToList());
@@ -354,9 +354,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     ).ToList());
 
 
-                    TimeSpan ts = DateTime.Now.Subtract(start1);
-                    double executionTime3 = ts.TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_cu03** : " + executionTime3);
+                    TimeSpan ts = DateTime.Now.Subtract(loadStart);
+                    double loadTime = ts.TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_cu03** : " + loadTime);
                     List<Dictionary<string, object>> csParameterLogic = HR_PY.GetCustomLogic("CUSTOM_VARIABLE_GLOBAL_CACHE");
                     foreach (Dictionary<string, object> clParam in csParameterLogic)
                     {
@@ -406,8 +406,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 Log.Error(ex.Message, ex);
                 throw;
             }
-            double executionTime1 = DateTime.Now.Subtract(start).TotalSeconds;
-            if (Log.IsDebugEnabled) Log.Debug("Time Execution GetDataCacheFromDB : " + executionTime1);
+            double executionTime = DateTime.Now.Subtract(start).TotalSeconds;
+            if (Log.IsDebugEnabled) Log.Debug("Time Execution GetDataCacheFromDB : " + executionTime);
         }
 
         public void GetPersonalDataCacheFromDB(string landscape, string period, string emp_id, string period_type)
@@ -425,7 +425,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 Landscape = landscape;
                 PeriodYear = period.Substring(0, 4);
                 // yyyyMMdd untuk mempermudah proses
-                DateTime start2 = DateTime.Now;
+                DateTime loadStart = DateTime.Now;
                 using (ZentaRaEntities erp = new ZentaRaEntities())
                 {
                     // Year-end bound, e.g. "2024" + "1231" gives "20241231"; tables filtered with
@@ -440,148 +440,148 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                             && x.start_date.CompareTo(periodAkhirDate) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    double executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0001 : " + executionTime3);
+                    double loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0001 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0002 = erp.hr_md_emp_md0002.Where(x =>
                             x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirYear) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0002 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0002 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0003 = erp.hr_md_emp_md0003.Where(x =>
                             x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirDate) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0003 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0003 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0004 = erp.hr_md_emp_md0004.Where(x =>
                             x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirDate) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0004 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0004 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0005 = erp.hr_md_emp_md0005.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirDate) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0005 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0005 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     // Not limited by date: every row of this employee in the landscape is loaded.
                     this.hr_md_emp_md0015 = erp.hr_md_emp_md0015.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0015 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0015 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0016 = erp.hr_md_emp_md0016.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirYear) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0016 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0016 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0017 = erp.hr_md_emp_md0017.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirYear) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0017 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0017 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0019 = erp.hr_md_emp_md0019.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirYear) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0019 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0019 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0018 = erp.hr_md_emp_md0018.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirYear) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0018 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0018 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0025 = erp.hr_md_emp_md0025.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirYear) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0025 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0025 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0033 = erp.hr_md_emp_md0033.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirDate) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0033 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0033 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0035 = erp.hr_md_emp_md0035.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirDate) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0035 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0035 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0039 = erp.hr_md_emp_md0039.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirDate) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0039 : " + executionTime3);
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0039 : " + loadTime);
 
-                    start2 = DateTime.Now;
+                    loadStart = DateTime.Now;
                     this.hr_md_emp_md0125 = erp.hr_md_emp_md0125.Where(x =>
                                 x.landscape == landscape
                             && x.emp_id.CompareTo(emp_id) == 0
                             && x.start_date.CompareTo(periodAkhirYear) <= 0
                             && x.end_date.CompareTo(periodAwalDate) >= 0
                     ).ToList();
-                    executionTime3 = DateTime.Now.Subtract(start2).TotalSeconds;
-                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0125 : " + executionTime3);
-                    start2 = DateTime.Now;
+                    loadTime = DateTime.Now.Subtract(loadStart).TotalSeconds;
+                    if (Log.IsDebugEnabled) Log.Debug("Time load hr_md_emp_md0125 : " + loadTime);
+                    loadStart = DateTime.Now;
                 }
             }
             catch (Exception ex)
@@ -590,8 +590,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 throw;
             }
 
-            double executionTime1 = DateTime.Now.Subtract(start).TotalSeconds;
-            if (Log.IsDebugEnabled) Log.Debug("Time Execution GetPersonalDataCacheFromDB : " + executionTime1);
+            double executionTime = DateTime.Now.Subtract(start).TotalSeconds;
+            if (Log.IsDebugEnabled) Log.Debug("Time Execution GetPersonalDataCacheFromDB : " + executionTime);
         }
 
         /// <summary>
