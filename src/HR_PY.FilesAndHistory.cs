@@ -80,7 +80,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
         public void SavePayDataUserList(List<PayrollDataUser> payDataUserList)
         {
-            DateTime d = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             try
             {
                 // HttpContext.Current is needed to resolve the path, so this throws outside a web
@@ -103,13 +103,13 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
                 Log.Error(ex.Message, ex);
             }
-            double totalTime = DateTime.Now.Subtract(d).TotalSeconds;
+            double totalTime = DateTime.Now.Subtract(startTime).TotalSeconds;
             Log.InfoFormat("Cache payroll result: {0}", totalTime);
         }
 
         public void SavePayrollExecutionData(PayrollExecutionData _payrollExecutionData)
         {
-            DateTime d = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             try
             {
                 string cacheDir = HttpContext.Current.Server.MapPath("/Uploads/PayrollLog");
@@ -126,7 +126,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
 
                 Log.Error(ex.Message, ex);
             }
-            double totalTime = DateTime.Now.Subtract(d).TotalSeconds;
+            double totalTime = DateTime.Now.Subtract(startTime).TotalSeconds;
             Log.InfoFormat("Cache PayrollExecutionData: {0}", totalTime);
         }
 
@@ -335,7 +335,7 @@ SELECT *
         public List<PayrollDataUser> GetPayrollDataUser(string emp_id)
         {
             List<PayrollDataUser> payrollDataUserList = new List<PayrollDataUser>();
-            DateTime d = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             try
             {
                 string cacheDir = HttpContext.Current.Server.MapPath("/Uploads/PayrollLog");
@@ -374,7 +374,7 @@ SELECT *
                 // throwing.
                 payrollDataUserList = new List<PayrollDataUser>();
             }
-            double totalTime = DateTime.Now.Subtract(d).TotalSeconds;
+            double totalTime = DateTime.Now.Subtract(startTime).TotalSeconds;
             Log.InfoFormat("Get Cache payroll result: {0}", totalTime);
 
             return payrollDataUserList;
