@@ -35,10 +35,15 @@ if ! ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1; then
 fi
 ver="$(ls /usr/lib/postgresql | sort -V | tail -1)"
 pg_lsclusters -h | awk -v v="$ver" '$1 == v && $2 == "main"' | grep -q . || pg_createcluster "$ver" main
-pg_ctlcluster "$ver" main status >/dev/null 2>&1 || pg_ctlcluster "$ver" main start
-pgport="$(pg_lsclusters -h | awk -v v="$ver" '$1 == v && $2 == "main" { print $3 }')"
+read -r pgport pgdata pglog < <(pg_lsclusters -h | awk -v v="$ver" '$1 == v && $2 == "main" { print $3, $6, $7 }')
+# A machine copied while PostgreSQL ran keeps its pid and lock files, and another process may now
+# hold that pid: with no server process running, they are dropped before the start.
+if ! listening "$pgport" && ! pgrep -f "^/usr/lib/postgresql/$ver/bin/postgres" >/dev/null; then
+  rm -f "$pgdata/postmaster.pid" "/var/run/postgresql/.s.PGSQL.$pgport.lock"
+  pg_ctlcluster "$ver" main start
+fi
 for _ in $(seq 60); do listening "$pgport" && break; sleep 0.5; done
-listening "$pgport" || { echo "PostgreSQL did not start on port $pgport" >&2; exit 1; }
+listening "$pgport" || { tail -n 20 "$pglog" >&2; echo "PostgreSQL did not start on port $pgport" >&2; exit 1; }
 cd /tmp
 psql_q() { runuser -u postgres -- psql -p "$pgport" -v ON_ERROR_STOP=1 -qtAc "$1"; }
 [ "$(psql_q "select 1 from pg_roles where rolname = 'zentara'")" = 1 ] ||
