@@ -99,44 +99,44 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 // Retro rows are shown only for codes that do not already appear in the regular
                 // results, so the codes list must be filled before this filter runs.
                 var retroWT = pyData.WTDeltaRetro.Where(x => codes.IndexOf(x.Code) < 0).ToList();
-                foreach (var item2 in retroWT)
+                foreach (var retroItem in retroWT)
                 {
                     // Skips retro amounts that format to zero at two decimals, so small deltas
                     // that round to 0.00 are hidden. This relies on the formatted text matching
                     // "0.00" exactly, which depends on the current culture's decimal separator.
-                    if (item2.Amount.ToString("###,##0.00") == "0.00") continue;
-                    string otv2 = currency.Where(x => x.currency_id == item2.Curr).Select(x => x.currency_name).FirstOrDefault();
-                    otv2 = string.IsNullOrWhiteSpace(otv2) ? "" : otv2 + "; ";
-                    string wg = otv2 + item2.Configuration.calculation_description;
-                    if (item2.Configuration.wage_group != "S")
+                    if (retroItem.Amount.ToString("###,##0.00") == "0.00") continue;
+                    string otv = currency.Where(x => x.currency_id == retroItem.Curr).Select(x => x.currency_name).FirstOrDefault();
+                    otv = string.IsNullOrWhiteSpace(otv) ? "" : otv + "; ";
+                    string wg = otv + retroItem.Configuration.calculation_description;
+                    if (retroItem.Configuration.wage_group != "S")
                     {
-                        if (item2.Configuration.wage_group == "I")
+                        if (retroItem.Configuration.wage_group == "I")
                         {
-                            wg = item2.Configuration.type == "N" ? "Net Income;" : "Gross Income;";
-                            wg = (item2.Configuration.regular == "Y" ? "Regular " : "Irregular ") + wg;
-                            wg += item2.Configuration.taxable == "Y" ? " Taxable Income;" : "NonTaxable Income;";
+                            wg = retroItem.Configuration.type == "N" ? "Net Income;" : "Gross Income;";
+                            wg = (retroItem.Configuration.regular == "Y" ? "Regular " : "Irregular ") + wg;
+                            wg += retroItem.Configuration.taxable == "Y" ? " Taxable Income;" : "NonTaxable Income;";
                             wg += " (Retro)";
                         }
-                        else if (item2.Configuration.wage_group == "D")
+                        else if (retroItem.Configuration.wage_group == "D")
                         {
-                            wg = item2.Configuration.pretax == "Y" ? "PreTax Deduction;" : "AfterTax Deduction;";
+                            wg = retroItem.Configuration.pretax == "Y" ? "PreTax Deduction;" : "AfterTax Deduction;";
                             wg += " (Retro)";
                         }
                     }
-                    var desc = item2.Description;
+                    var desc = retroItem.Description;
                     // Appends the retro marker only if the description does not already mention
                     // retro, in any letter case, so it is never doubled.
                     if(!desc.ToLower().Contains("retro")) desc += " (Retro)";
-                    var wStruct2 = new
+                    var wStruct = new
                     {
-                        ID = item2.Code,
+                        ID = retroItem.Code,
                         Deskripsi = desc,
-                        Number = item2.Configuration.valuation == "D" ? "" : item2.Number.ToString("##0.0000"),
-                        Tarif = item2.Configuration.valuation == "D" ? "" : item2.Rate.ToString("###,##0"),
-                        Value = item2.Amount.ToString("###,##0"),
+                        Number = retroItem.Configuration.valuation == "D" ? "" : retroItem.Number.ToString("##0.0000"),
+                        Tarif = retroItem.Configuration.valuation == "D" ? "" : retroItem.Rate.ToString("###,##0"),
+                        Value = retroItem.Amount.ToString("###,##0"),
                         Keterangan = wg
                     };
-                    ar.Add(wStruct2);
+                    ar.Add(wStruct);
                 }
             }
             result.data = ar;
