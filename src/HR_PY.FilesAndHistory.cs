@@ -166,7 +166,7 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
             string strError = string.Empty;
             DBParameter[] paramList = new DBParameter[] { };
             DBParameter[] _out = new DBParameter[] { };
-            string sqlCommand1 = string.Format(@"INSERT INTO view_hr_tr0301_cum_new
+            string sqlCommand = string.Format(@"INSERT INTO view_hr_tr0301_cum_new
 SELECT *
  FROM  #view_hr_tr0301_cum_new
  WHERE  landscape = '{0}'
@@ -177,7 +177,7 @@ SELECT *
  AND run_period_year ='{5}'", EscapeSqlLiteral(this._landscape), EscapeSqlLiteral(item.EmpID), EscapeSqlLiteral(period.Substring(4, 2)), ThisYear, EscapeSqlLiteral(periodRun.Substring(4, 2)), ThisYear);
             // The rows copied here are a separate statement from the Entity SQL query below, and
             // their result is not read. The returned list comes only from hr_tr0301_cum_new.
-            ret = DbUtil.Instance.database.ExecuteToDictionary(paramList, out _out, sqlCommand1, out strError);
+            ret = DbUtil.Instance.database.ExecuteToDictionary(paramList, out _out, sqlCommand, out strError);
 
             sb.Append("SELECT VALUE A FROM hr_tr0301_cum_new AS A ");
             sb.AppendFormat(" WHERE A.landscape = '{0}' ", EscapeSqlLiteral(this._landscape));
@@ -225,7 +225,7 @@ SELECT *
             string strError = string.Empty;
             DBParameter[] paramList = new DBParameter[] { };
             DBParameter[] _out = new DBParameter[] { };
-            string sqlCommand1 = string.Format(@"delete FROM [dbo].[view_hr_tr0301_new]
+            string sqlCommand = string.Format(@"delete FROM [dbo].[view_hr_tr0301_new]
 
 INSERT INTO view_hr_tr0301_new
 SELECT *
@@ -238,7 +238,7 @@ SELECT *
  AND run_period_year ='{4}'", EscapeSqlLiteral(item.EmpID), EscapeSqlLiteral(periodRetro.Substring(4, 2)), ThisYear, EscapeSqlLiteral(period.Substring(4, 2)), ThisYear, EscapeSqlLiteral(this._landscape));
             // Clears and refills view_hr_tr0301_new for this employee before the monthly rows are
             // read. The returned dictionary is not used afterwards.
-            ret = DbUtil.Instance.database.ExecuteToDictionary(paramList, out _out, sqlCommand1, out strError);
+            ret = DbUtil.Instance.database.ExecuteToDictionary(paramList, out _out, sqlCommand, out strError);
             sb.Clear();
             sb.Append("SELECT VALUE A FROM hr_tr0301_new AS A ");
             sb.AppendFormat(" WHERE A.landscape = '{0}' ", EscapeSqlLiteral(this._landscape));

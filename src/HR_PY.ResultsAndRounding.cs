@@ -113,8 +113,8 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     SqlParameter param3 = new SqlParameter("@pay_period_year", payyear);
                     SqlParameter param4 = new SqlParameter("@run_period_month", runmonth);
                     SqlParameter param5 = new SqlParameter("@run_period_year", runyear);
-                    SqlParameter[] parameters1 = { param, param1, param2, param3, param4, param5 };
-                    DbCommand delPYResultPersonal = entities.CreateStoreCommand("ClearPayrollResultSpecific", CommandType.StoredProcedure, parameters1);
+                    SqlParameter[] parameters = { param, param1, param2, param3, param4, param5 };
+                    DbCommand delPYResultPersonal = entities.CreateStoreCommand("ClearPayrollResultSpecific", CommandType.StoredProcedure, parameters);
                     // The connection scope opens the connection for the stored procedure call and
                     // releases it afterwards.
                     using (delPYResultPersonal.Connection.CreateConnectionScope())

@@ -161,16 +161,16 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     {
                         if (!string.IsNullOrWhiteSpace(wt.Curr) && wt.Curr.CompareTo(defCurr) != 0)
                         {
-                            var wt1 = Utilities.CreateDuplication(wt);
-                            wt1.Code = wt.Configuration.wt_foreign;
-                            wt1.Configuration = res;
-                            wt1.Description = res.description;
-                            wt1.Curr = wt.Curr;
-                            copiedWT.Add(wt1);
+                            var foreignWT = Utilities.CreateDuplication(wt);
+                            foreignWT.Code = wt.Configuration.wt_foreign;
+                            foreignWT.Configuration = res;
+                            foreignWT.Description = res.description;
+                            foreignWT.Curr = wt.Curr;
+                            copiedWT.Add(foreignWT);
 
                             // A conversion type set on the pay item overrides defConvType.
                             convType = !string.IsNullOrEmpty(res.wt_foreign_conv_type) ? res.wt_foreign_conv_type : defConvType;
-                            copiedCurrRate = GetCurrRate(convType, wt1.Curr, defCurr, dateRate);
+                            copiedCurrRate = GetCurrRate(convType, foreignWT.Curr, defCurr, dateRate);
                             // Rate and Amount are scaled by the same factor, so Amount stays
                             // Number × Rate.
                             wt.Rate = wt.Rate * copiedCurrRate;
@@ -182,16 +182,16 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                     {
                         if (!string.IsNullOrEmpty(destCurr) && destCurr.CompareTo(defCurr) != 0 && sourceWT.AsParallel().Where(x => x.Curr == destCurr).Count() == 0)
                         {
-                            var wt1 = Utilities.CreateDuplication(wt);
-                            wt1.Code = wt.Configuration.wt_foreign;
-                            wt1.Configuration = res;
-                            wt1.Description = res.description;
+                            var foreignWT = Utilities.CreateDuplication(wt);
+                            foreignWT.Code = wt.Configuration.wt_foreign;
+                            foreignWT.Configuration = res;
+                            foreignWT.Description = res.description;
                             convType = !string.IsNullOrEmpty(res.wt_foreign_conv_type) ? res.wt_foreign_conv_type : defConvType;
                             copiedCurrRate = GetCurrRate(convType, defCurr, destCurr, dateRate);
-                            wt1.Rate = wt1.Rate * copiedCurrRate;
-                            wt1.Amount = wt1.Amount * copiedCurrRate;
-                            wt1.Curr = destCurr;
-                            copiedWT.Add(wt1);
+                            foreignWT.Rate = foreignWT.Rate * copiedCurrRate;
+                            foreignWT.Amount = foreignWT.Amount * copiedCurrRate;
+                            foreignWT.Curr = destCurr;
+                            copiedWT.Add(foreignWT);
                         }
                     }
                 }
