@@ -42,6 +42,9 @@ namespace SoldeVex.ZentaRa.Product.HR.PY
                 retroPeriod = retroLimitation;
 
             GetHistPayrollEmployee(payUser, retroPeriod, runPeriod);
+            // This run recalculates the cumulatives of the retro pay periods: a stored one would
+            // count a recalculated month again as income of the months before it.
+            payUser.cumPayroll.RemoveAll(x => x.pay_period.CompareTo(retroPeriod) >= 0);
 
             var headers = new List<hr_tr0300_new>();
             var results = new List<hr_tr0301_new>();

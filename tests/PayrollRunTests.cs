@@ -136,6 +136,8 @@ namespace PayrollTests
             var delta = ani.WTDeltaRetro.ToDictionary(x => x.Code, x => x.Amount);
             Assert.Equal(new[] { 300000m, 300000m, 300000m }, new[] { "1200", "TGI", "THP" }.Select(c => delta[c]));
             Assert.False(delta.ContainsKey("2000") || delta.ContainsKey("3000"));
+            // March's income before it is February's, as in March's own run: none of March counted again.
+            Assert.False(delta.ContainsKey("PRI"));
             using (var ent = new ZentaRaEntities())
             {
                 Assert.Equal(300000m, Stored(ent.hr_tr0301_retro_new.ToList(), x => x.wage_type == "1200", x => x.amount));
